@@ -1,0 +1,9 @@
+/// <summary>
+/// Holds no state; the constructor does nothing.
+/// </summary>
+public class DBMng
+{
+    public DBMng()
+    {
+    }
+}
