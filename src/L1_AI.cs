@@ -951,8 +951,8 @@ public class l1_ai : MonoBehaviour
 		db.m_groupa = l1_helper.CalcHeroCanWar (source_city.m_group, dest_city, 25, false);
 		db.m_groupb = l1_helper.CalcHeroCanWar (dest_city.m_group, dest_city, 25, false);
 
-		int attacker_shibing = db.GetShibing (true, true, true);
-		int defender_shibing = db.GetShibing (false, true, true);
+		int attacker_shibing = db.GetShibing (true, true, true, false);
+		int defender_shibing = db.GetShibing (false, true, true, false);
 		if (attacker_shibing < defender_shibing) {
 			yield break;
 		}

@@ -1578,7 +1578,7 @@ public class l1_cmd : MonoBehaviour
         if (!group.HasTech(item))
         {
             TechData.NeedType need_type =TechData.GetNeedType(item);
-            if (need_type == TechData.NeedType.JIN)
+            if (need_type == TechData.NeedType.GOLD)
             {
                 if (m_mygroup.m_techdata.m_cur_research_item == TECH_ITEM.NONE
                     && m_mygroup.m_jin >= TechData.GetPriceNeed(item))
@@ -1635,7 +1635,7 @@ public class l1_cmd : MonoBehaviour
             else if (m_uilistv2.YesClicked)
             {
                 TechData.NeedType type = TechData.GetNeedType(item_select);
-                if (type == TechData.NeedType.JIN)
+                if (type == TechData.NeedType.GOLD)
                 {
                     string techconfirmstr = string.Format("研發{0}需要花費{1}金,消耗{2}個月的時間。是否繼續？",
                         TechData.GetItemNameRichText(item_select),

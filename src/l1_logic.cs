@@ -954,7 +954,7 @@ public class l1_logic : MonoBehaviour
 
 					int jin_need = TechData.GetPriceNeed(item);
 					TechData.NeedType type = TechData.GetNeedType(item);
-					if(type == TechData.NeedType.NORMAL)
+					if(type == TechData.NeedType.GOLD)
 					{
 						if(group.m_jin >= jin_need)
 						{

@@ -184,11 +184,11 @@ public class l2_battle_logic : MonoBehaviour
 		{
 			if (value)
 			{
-				m_l2uimap.Scrollable(scrollable: true);
+				m_l2uimap.Scrollable(b: true);
 			}
 			else
 			{
-				m_l2uimap.Scrollable(scrollable: false);
+				m_l2uimap.Scrollable(b: false);
 			}
 		}
 	}
@@ -290,7 +290,7 @@ public class l2_battle_logic : MonoBehaviour
 
 	private IEnumerator ShowArmyInField()
 	{
-		SoundManager.instance.SetBGMVolume(1f);
+		SoundManager.instance.SetBGMVolume(1f, 1f);
 		// Music and scroll lock depend on whether the player attacks. A player attacker watches
 		// the defender's opening, so scrolling starts locked.
 		if (m_groupa.m_isplayer)
@@ -451,7 +451,7 @@ public class l2_battle_logic : MonoBehaviour
 				poslist.AddRange(m_citypoint[cityid]);
 			}
 		}
-		string str = $"请配置{m_groupa.Master.ToColorStr(complete: true)}军的大寨";
+		string str = $"请配置{m_groupa.Master.ToColorStr(inbox: true)}军的大寨";
 		m_msgbox.Show(str);
 		while (!m_msgbox.Clicked)
 		{
@@ -479,7 +479,7 @@ public class l2_battle_logic : MonoBehaviour
 
 	private IEnumerator SetPlayerArmyPos(l2_ui_army l2army, List<GRIDXY> grids)
 	{
-		string str = $"请配置{l2army.ToColorStr(complete: true)}军的出场地点";
+		string str = $"请配置{l2army.ToColorStr(inuibox: true)}军的出场地点";
 		m_msgbox.Show(str);
 		while (!m_msgbox.Clicked)
 		{
@@ -742,7 +742,7 @@ public class l2_battle_logic : MonoBehaviour
 			// The result text always names the attacker's master, matching m_win.
 			DataHero attackmaster = Datacenter.Instance.GetMasterByGroup(m_battle.m_groupida);
 			string rs_content = string.Empty;
-			rs_content = ((!m_battle.m_win) ? ($"{attackmaster.ToColorStr(complete: true)}軍失敗！") : ($"{attackmaster.ToColorStr(complete: true)}軍勝利！"));
+			rs_content = ((!m_battle.m_win) ? ($"{attackmaster.ToColorStr(inbox: true)}軍失敗！") : ($"{attackmaster.ToColorStr(inbox: true)}軍勝利！"));
 			m_msgbox.Show(rs_content);
 			while (!m_msgbox.Clicked)
 			{
@@ -932,13 +932,13 @@ public class l2_battle_logic : MonoBehaviour
 		}
 		// Daily grain use is based on all soldiers of each side. The clamp stops grain at zero,
 		// which is itself an end condition.
-		int groupa_shibin = m_battle.GetShibing(attacker: true, all: true);
-		// The attacker's need is always computed with isplayer: true and the defender's with the
-		// default, whoever the player is.
-		int groupaneed = Datacenter.Instance.CalcBinliangNeed(groupa_shibin, 1, isplayer: true);
+		int groupa_shibin = m_battle.GetShibing(attacker: true, first: true, second: false, allies: true);
+		// The attacker's need is always computed with attacker: true and the defender's with
+		// false, whoever the player is.
+		int groupaneed = Datacenter.Instance.CalcBinliangNeed(groupa_shibin, 1, attacker: true);
 		m_battle.m_groupa_bingliang -= Mathf.Clamp(groupaneed, 0, m_battle.m_groupa_bingliang);
-		int groupb_shibin = m_battle.GetShibing(attacker: false, all: true);
-		int groupbneed = Datacenter.Instance.CalcBinliangNeed(groupb_shibin);
+		int groupb_shibin = m_battle.GetShibing(attacker: false, first: true, second: false, allies: true);
+		int groupbneed = Datacenter.Instance.CalcBinliangNeed(groupb_shibin, 1, false);
 		m_battle.m_groupb_bingliang -= Mathf.Clamp(groupbneed, 0, m_battle.m_groupb_bingliang);
 		UpdateShibingInfo();
 		// If fire killed an army, the running turn flow is stopped and replaced by a fresh check,
@@ -1177,7 +1177,7 @@ public class l2_battle_logic : MonoBehaviour
 		m_cmd = L2ARMYCMD.NONE;
 		StopAllCoroutines();
 		PlayerTurn = true;
-		m_l2uimap.Scrollable(scrollable: true);
+		m_l2uimap.Scrollable(b: true);
 		OnArmyClicked = OnSelectSourceArmy;
 		if (turned)
 		{
@@ -1346,7 +1346,7 @@ public class l2_battle_logic : MonoBehaviour
 		// A facing must be picked to finish a plain move. Back here undoes the move completely.
 		m_l2bconfirm.Open(false, true, null);
 		m_uidir_select.Open(source.transform.position);
-		m_l2uimap.Scrollable(scrollable: false);
+		m_l2uimap.Scrollable(b: false);
 		while (!m_l2bconfirm.OnBackClicked && !m_uidir_select.OnDirSelected)
 		{
 			yield return 1;
@@ -2121,12 +2121,12 @@ public class l2_battle_logic : MonoBehaviour
 
 	public void UpdateShibingInfo()
 	{
-		// Shows fighting soldiers per side and whether any wounded exist, along with grain.
-		int groupafightshibing = m_battle.GetShibing(attacker: true, all: true, injured: false, face: true);
-		int groupaslcbingnum = m_battle.GetShibing(attacker: true, all: false, injured: true, face: true);
+		// Shows fighting soldiers per side and whether armies are still to arrive, along with grain.
+		int groupafightshibing = m_battle.GetShibing(attacker: true, first: true, second: false, allies: true);
+		int groupaslcbingnum = m_battle.GetShibing(attacker: true, first: false, second: true, allies: true);
 		m_l2uibattleinfo.SetShibingInfo(attacker: true, groupafightshibing, groupaslcbingnum != 0, m_battle.m_groupa_bingliang);
-		int groupbfightshibing = m_battle.GetShibing(attacker: false, all: true, injured: false, face: true);
-		int groupbslcbingnum = m_battle.GetShibing(attacker: false, all: false, injured: true, face: true);
+		int groupbfightshibing = m_battle.GetShibing(attacker: false, first: true, second: false, allies: true);
+		int groupbslcbingnum = m_battle.GetShibing(attacker: false, first: false, second: true, allies: true);
 		m_l2uibattleinfo.SetShibingInfo(attacker: false, groupbfightshibing, groupbslcbingnum != 0, m_battle.m_groupb_bingliang);
 	}
 
@@ -2177,7 +2177,7 @@ public class l2_battle_logic : MonoBehaviour
 	/// </summary>
 	private IEnumerator DoKill(l2_ui_army source, l2_ui_army dest, float catch_rate = 0.5f)
 	{
-		string deadcontent = $"{dest.ToColorStr(complete: true)}軍被{source.ToColorStr(complete: true)}軍擊敗!";
+		string deadcontent = $"{dest.ToColorStr(inuibox: true)}軍被{source.ToColorStr(inuibox: true)}軍擊敗!";
 		m_msgbox.Show(deadcontent);
 		while (!m_msgbox.Clicked)
 		{
@@ -2213,7 +2213,7 @@ public class l2_battle_logic : MonoBehaviour
 			if (dead_rate > 0f && UnityEngine.Random.Range(0f, 1f) < dead_rate)
 			{
 				dest.m_dataarmy.m_hero.m_state = HEROSTATE.DEAD;
-				string deadkill = $"{dest.ToColorStr(complete: true)}战死";
+				string deadkill = $"{dest.ToColorStr(inuibox: true)}战死";
 				m_msgbox.Show(deadkill);
 				while (!m_msgbox.Clicked)
 				{
@@ -3036,7 +3036,7 @@ public class l2_battle_logic : MonoBehaviour
 	public IEnumerator DoAttackNormalAtom(l2_ui_army source, l2_ui_army dest, bool assist = false)
 	{
 		m_l2bmap.SetArmyFaceTo(source, dest);
-		m_l2uimap.PlayAttackNormal(source, dest);
+		m_l2uimap.PlayAttackNormal(source, dest, null);
 		while (!m_l2uimap.m_PlayCompleted)
 		{
 			yield return 1;
@@ -3331,7 +3331,7 @@ public class l2_battle_logic : MonoBehaviour
 	private IEnumerator DoAttackGongshiInternalAtom(l2_ui_army source, l2_ui_army dest, bool fire)
 	{
 		m_l2bmap.SetArmyFaceTo(source, dest);
-		m_l2uimap.PlayAttackGongshi(source, dest, fire);
+		m_l2uimap.PlayAttackGongshi(source, dest, fire, null);
 		while (!m_l2uimap.m_PlayCompleted)
 		{
 			yield return 1;
@@ -4255,7 +4255,7 @@ public class l2_battle_logic : MonoBehaviour
 		else if (selected_idx == 2)
 		{
 			SoundManager.instance.PlayBEF(BATTLE_EFFECT.BAD_DOWN);
-			string leavestr = $"{destarmy.ToColorStr(complete: true)}突發重病,撤兵修養。";
+			string leavestr = $"{destarmy.ToColorStr(inuibox: true)}突發重病,撤兵修養。";
 			m_msgbox.Show(leavestr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4268,7 +4268,7 @@ public class l2_battle_logic : MonoBehaviour
 		else if (selected_idx == 3)
 		{
 			SoundManager.instance.PlayBEF(BATTLE_EFFECT.RECOVER);
-			string leavestr = $"{destarmy.ToColorStr(complete: true)}偶遇世外高人指點，武力增加{1}.";
+			string leavestr = $"{destarmy.ToColorStr(inuibox: true)}偶遇世外高人指點，武力增加{1}.";
 			m_msgbox.Show(leavestr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4279,7 +4279,7 @@ public class l2_battle_logic : MonoBehaviour
 		else if (selected_idx == 4)
 		{
 			SoundManager.instance.PlayBEF(BATTLE_EFFECT.RECOVER);
-			string leavestr = $"{destarmy.ToColorStr(complete: true)}偶遇世外高人指點，智力增加{1}.";
+			string leavestr = $"{destarmy.ToColorStr(inuibox: true)}偶遇世外高人指點，智力增加{1}.";
 			m_msgbox.Show(leavestr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4290,7 +4290,7 @@ public class l2_battle_logic : MonoBehaviour
 		else if (selected_idx == 5)
 		{
 			SoundManager.instance.PlayBEF(BATTLE_EFFECT.RECOVER);
-			string leavestr = $"{destarmy.ToColorStr(complete: true)}偶遇神醫，{destarmy.Shangbing}傷兵全部恢復健康.";
+			string leavestr = $"{destarmy.ToColorStr(inuibox: true)}偶遇神醫，{destarmy.Shangbing}傷兵全部恢復健康.";
 			m_msgbox.Show(leavestr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4319,7 +4319,7 @@ public class l2_battle_logic : MonoBehaviour
 			{
 				yield return 1;
 			}
-			string leijistr = $"{destarmy.ToColorStr(complete: true)}被霹靂擊中.";
+			string leijistr = $"{destarmy.ToColorStr(inuibox: true)}被霹靂擊中.";
 			m_msgbox.Show(leijistr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4340,7 +4340,7 @@ public class l2_battle_logic : MonoBehaviour
 				yield return 1;
 			}
 			yield return new WaitForSeconds(1f);
-			string leijistr = $"{destarmy.ToColorStr(complete: true)}被巨浪掀翻...";
+			string leijistr = $"{destarmy.ToColorStr(inuibox: true)}被巨浪掀翻...";
 			m_msgbox.Show(leijistr);
 			while (!m_msgbox.Clicked)
 			{
@@ -4658,7 +4658,7 @@ public class l2_battle_logic : MonoBehaviour
 		// takes it back.
 		if (source.isAttacker && !tile.m_occput)
 		{
-			m_l2bmap.SetFlag(source.GridXY, on: true);
+			m_l2bmap.SetFlag(source.GridXY, enbale: true);
 			m_uitalk.Show(source.ArmyId, "我已經攻下城池,我们胜券在握!", 3f);
 			while (!m_uitalk.Clicked)
 			{
@@ -4683,7 +4683,7 @@ public class l2_battle_logic : MonoBehaviour
 		}
 		else if (!source.isAttacker && tile.m_occput)
 		{
-			m_l2bmap.SetFlag(source.GridXY, on: false);
+			m_l2bmap.SetFlag(source.GridXY, enbale: false);
 		}
 		yield return 1;
 	}

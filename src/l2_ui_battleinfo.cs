@@ -158,7 +158,7 @@ public class l2_ui_battleinfo : MonoBehaviour
 
             // The weapon icon appears only for formations that need a tech; its colour shows
             // whether the hero's group already has it.
-            if (zhenxingInfo.m_need_weapon != TECH.NONE)
+            if (zhenxingInfo.m_need_weapon != TECH_ITEM.NONE)
             {
                 m_hasweapon.gameObject.SetActive(true);
                 if (m_hero.m_datagroup.HasTech(zhenxingInfo.m_need_weapon))

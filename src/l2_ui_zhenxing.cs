@@ -170,8 +170,8 @@ public class l2_ui_zhenxing : ui_base
 		m_shecheng.text = info.UIShecheng (m_hero.m_datagroup);
 		m_gonggong.text = info.UIGonggong (m_hero.m_datagroup);
 		m_gongfang.text = info.UIGongfang (m_hero.m_datagroup);
-		// ITEM.INVALID means the formation needs no weapon, so both weapon texts are blanked.
-		if (info.m_need_weapon != ITEM.INVALID) {
+		// TECH_ITEM.NONE means the formation needs no weapon, so both weapon texts are blanked.
+		if (info.m_need_weapon != TECH_ITEM.NONE) {
 			m_wuqi.text = TechData.GetItemName (info.m_need_weapon);
 			if (m_hero.m_datagroup.HasTech (info.m_need_weapon)) {
 				m_wuqi_has.text = "已開發";

@@ -549,7 +549,7 @@ public class listv2_celllist
             // branches must add the same number of cells in the same column order. An item of any
             // other type gets only its name and description.
             TechData.NeedType type = TechData.GetNeedType(ti);
-            if (type == TechData.NeedType.MONTH)
+            if (type == TechData.NeedType.GOLD)
             {
                 int num = TechData.GetMonthNeed(ti);
                 cell.Add(listv2_atom.Create(TechData.GetPriceNeed(ti).ToString(), 32, -1));

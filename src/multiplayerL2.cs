@@ -739,11 +739,11 @@ public class MultiplayerL2 : MonoBehaviour
         {
             if (p.m_attacker)
             {
-                shibingAttack += p.GetShibing();
+                shibingAttack += p.GetShibing(false);
             }
             else
             {
-                shibingDefend += p.GetShibing();
+                shibingDefend += p.GetShibing(false);
             }
         }
 
@@ -761,11 +761,11 @@ public class MultiplayerL2 : MonoBehaviour
         {
             if (p.m_attacker)
             {
-                shibingAttack += p.GetShibing();
+                shibingAttack += p.GetShibing(false);
             }
             else
             {
-                shibingDefend += p.GetShibing();
+                shibingDefend += p.GetShibing(false);
             }
         }
 
@@ -2093,7 +2093,7 @@ public class MultiplayerL2 : MonoBehaviour
     {
         // The move is shown on the client first. The original grid and direction are saved so that
         // backing out later can put the army back where it was.
-        m_l2uimap.ShowRange(GetMoveRange(source, source.m_mp_menu));
+        m_l2uimap.ShowRange(GetMoveRange(source, (ISFSObject)source.m_mp_menu));
         m_prev_gridxy = source.GridXY.Clone();
         m_prev_dir = source.Dir;
         m_l2bconfirm.Open(false, true);

@@ -1,0 +1,160 @@
+// The host's scene building: a scene holds script objects whose serialized fields are bound as the
+// scene files would bind them. A field of a Component or GameObject type gets a child object named
+// after the field holding that component, unless the scene already holds a script of that type, which
+// the field then points at; arrays get the lengths the code needs; sprites and clips are blank.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public partial class Host
+{
+    /// <summary>Array lengths the code relies on (shared/jobs.txt §3), by "Type.field".</summary>
+    static readonly Dictionary<string, int> Lengths = new Dictionary<string, int>
+    {
+        ["SelectStory.m_btn_story"] = 4, ["SaveLoad.m_cells"] = 4,
+        ["ui_heroeditor.m_text_skills"] = 6, ["ui_heroeditor.m_image_zhenxing"] = 12, ["ui_selectface.m_image_faces"] = 16,
+        ["l1_ui_map.m_mainmap_season"] = 4, ["l1_ui_groupinfo.m_seasons"] = 4, ["l1_ui_groupinfo.m_cmdnum"] = 7,
+        ["l1_ui_heroinfo.m_zhenxings"] = 12, ["l1_ui_heroinfo.m_skills"] = 6,
+        ["ui_prebattle.m_heroname"] = 5, ["ui_prebattle.m_text_zhenxing"] = 5, ["ui_prebattle.m_shibing"] = 5, ["ui_prebattle.m_image_zhenxing"] = 5, ["ui_prebattle.m_zhenxing_sprites"] = 12,
+        ["ui_season.m_bg_refs"] = 4, ["ui_season.m_seasontext_refs"] = 4, ["ui_event.m_eventsprites"] = 25,
+        ["Refs.Mapimgs"] = 47, ["Refs.Items"] = 48,
+        ["SoundManager.ui_common"] = 12, ["SoundManager.ui_bgm"] = 13, ["SoundManager.ui_bgm_2"] = 13, ["SoundManager.m_battle_effects"] = 15, ["SoundManager.m_pk_effects"] = 13,
+        ["SoundManager.m_sc_effects"] = Enum.GetValues(typeof(STRATEGY_COMMON)).Length,
+        ["l2_ui_perfabs.m_army_blue1"] = 49, ["l2_ui_perfabs.m_army_blue2"] = 49, ["l2_ui_perfabs.m_army_red1"] = 49, ["l2_ui_perfabs.m_army_red2"] = 49, ["l2_ui_perfabs.m_moved_array"] = 49,
+        ["l2_ui_battleinfo.m_terriansprites"] = 9, ["l2_ui_battleinfo.m_weathersprites"] = 4, ["l2_ui_battleinfo.m_windsprites"] = 9,
+        ["l2_ui_map.m_mapimg"] = 47, ["l2_ui_map.m_rainsprites"] = 8, ["l2_ui_map.m_heavyrainsprites"] = 8,
+        ["ui_mp_terrian.m_sprites_terrians"] = 9, ["UI_MP_ArmyInfo.m_text_skills"] = 6, ["ui_mp_armyinfo.m_text_skills"] = 6, ["MultiPlayer.m_text_players"] = 4,
+    };
+
+    static readonly Assembly GameAssembly = typeof(Datacenter).Assembly;
+    readonly List<Component> m_scripts = new List<Component>();
+
+    /// <summary>A new object with these components, under a parent or at the root.</summary>
+    public static GameObject Make(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        foreach (Type t in components) Control(go, t);
+        return go;
+    }
+
+    /// <summary>Adds a component; UI controls get the parts Unity's default controls have.</summary>
+    static Component Control(GameObject go, Type t)
+    {
+        Component c = go.GetComponent(t) ?? go.AddComponent(t);
+        switch (c)
+        {
+            case Button b:
+                b.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+                if (go.GetComponentInChildren<Text>(true) == null) Make("Text", go.transform, typeof(Text));
+                break;
+            case Toggle tg:
+                tg.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+                if (go.GetComponentInChildren<Text>(true) == null) Make("Label", go.transform, typeof(Text));
+                break;
+            case Dropdown d:
+                d.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+                d.captionText = (Text)Make("Label", go.transform, typeof(Text)).GetComponent(typeof(Text));
+                break;
+            case InputField f:
+                f.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+                f.textComponent = (Text)Make("Text", go.transform, typeof(Text)).GetComponent(typeof(Text));
+                break;
+            case ScrollRect s:
+                s.content = (RectTransform)Make("Content", go.transform).transform;
+                break;
+        }
+        return c;
+    }
+
+    /// <summary>An object holding these scripts, their fields bound.</summary>
+    public GameObject Scripts(string name, Transform parent, params Type[] types)
+    {
+        GameObject go = Make(name, parent);
+        foreach (Type t in types) m_scripts.Add(Control(go, t));
+        foreach (Component c in go.GetComponents<Component>().Where(c => c.GetType().Assembly == GameAssembly)) Bind(c);
+        return go;
+    }
+
+    /// <summary>The scene's script of that type, if it holds one.</summary>
+    public T Script<T>() where T : Component => (T)m_scripts.FirstOrDefault(c => c is T);
+
+    static bool Serialized(FieldInfo f) => !f.IsStatic && !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
+
+    /// <summary>Binds a script's serialized fields that nothing has set yet.</summary>
+    void Bind(Component script)
+    {
+        for (Type t = script.GetType(); t != null && t.Assembly == GameAssembly; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(Serialized))
+            {
+                object v = f.GetValue(script);
+                if (v != null && !(v is Array a && a.Length == 0)) continue;
+                object bound = Value(f.FieldType, f.Name, t.Name + "." + f.Name, script.transform);
+                if (bound != null) f.SetValue(script, bound);
+            }
+    }
+
+    object Value(Type type, string name, string key, Transform holder)
+    {
+        if (type == typeof(string)) return "";
+        if (type == typeof(GameObject)) return Make(name, holder);
+        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return Child(type, name, holder);
+        if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero);
+        if (type == typeof(AudioClip)) return new AudioClip { name = name };
+        if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1) { name = name };
+        if (type.IsArray)
+        {
+            Lengths.TryGetValue(key, out int n);
+            Array arr = Array.CreateInstance(type.GetElementType(), n);
+            for (int i = 0; i < n; i++) arr.SetValue(Value(type.GetElementType(), name + "[" + i + "]", "", holder), i);
+            return arr;
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+        if (type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type))
+        {
+            object o = type.GetConstructor(System.Type.EmptyTypes) != null ? Activator.CreateInstance(type) : RuntimeHelpers.GetUninitializedObject(type);
+            return o;
+        }
+        return null;
+    }
+
+    Component Child(Type type, string name, Transform holder)
+    {
+        bool script = type.Assembly == GameAssembly;
+        if (script)
+        {
+            Component existing = m_scripts.FirstOrDefault(type.IsInstanceOfType);
+            if (existing != null) return existing;
+        }
+        GameObject go = Make(name, holder);
+        Component c = Control(go, type);
+        if (script)
+        {
+            m_scripts.Add(c);
+            Bind(c);
+        }
+        return c;
+    }
+
+    /// <summary>Wires a scene button to a handler of a script, as the scene's onClick list would.</summary>
+    public static void Wire(Component button, Component target, string method)
+    {
+        switch (button)
+        {
+            case Button b: b.onClick.AddPersistentListener(target, method); break;
+            case Toggle t: t.onValueChanged.AddPersistentListener(target, method); break;
+            case Slider s: s.onValueChanged.AddPersistentListener(target, method); break;
+            case Dropdown d: d.onValueChanged.AddPersistentListener(target, method); break;
+            default: throw new ArgumentException("cannot wire " + button);
+        }
+    }
+
+    /// <summary>The field of a script, by name.</summary>
+    public static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(script);
+}

@@ -1,0 +1,428 @@
+// Stand-in for the Unity engine's UI (UnityEngine.UI), events (UnityEngine.Events) and event system
+// (UnityEngine.EventSystems): components hold their values and raise their events; no layout or
+// rendering is computed. Also the empty namespaces UnityEngine.Audio and UnityEngine.Sprites.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    /// <summary>Listeners added in code, plus persistent ones (a target and a method name, as a scene
+    /// wires them) that Instantiate copies with their targets moved into the copy.</summary>
+    public abstract class UnityEventBase
+    {
+        internal List<Delegate> m_runtime = new List<Delegate>();
+        internal sealed class Call { public object target; public string method; public object[] args; }
+        internal List<Call> m_persistent = new List<Call>();
+
+        /// <summary>A listener the scene wires: a method of a target, with a fixed argument if given.</summary>
+        public void AddPersistentListener(object target, string method, params object[] args) => m_persistent.Add(new Call { target = target, method = method, args = args.Length > 0 ? args : null });
+        public int GetPersistentEventCount() => m_persistent.Count;
+        public void RemoveAllListeners() => m_runtime.Clear();
+        public int ListenerCount => m_runtime.Count + m_persistent.Count;
+
+        internal UnityEventBase CloneFor(Func<object, object> map)
+        {
+            var c = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            c.m_persistent = m_persistent.Select(p => new Call { target = map(p.target), method = p.method, args = p.args }).ToList();
+            return c;
+        }
+
+        protected void InvokeAll(object[] args)
+        {
+            foreach (var p in m_persistent.ToList())
+            {
+                if (p.target is Object o && o == null) continue;
+                object[] a = p.args ?? args;
+                MethodInfo m = Player.FindMethod(p.target.GetType(), p.method, a.Length) ?? Player.FindMethod(p.target.GetType(), p.method, 0);
+                if (m == null) { Debug.LogError("Missing method " + p.method); continue; }
+                Player.Invoke(p.target, m, m.GetParameters().Length == 0 ? null : a);
+            }
+            foreach (Delegate d in m_runtime.ToList())
+            {
+                try { d.DynamicInvoke(args); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
+    }
+
+    [Serializable] public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => m_runtime.Add(call);
+        public void RemoveListener(UnityAction call) => m_runtime.Remove(call);
+        public void Invoke() => InvokeAll(new object[0]);
+    }
+    [Serializable] public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => m_runtime.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => m_runtime.Remove(call);
+        public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
+
+    public class BaseEventData { public GameObject selectedObject; }
+    public class PointerEventData : BaseEventData
+    {
+        public Vector2 position;
+        public GameObject pointerPress;
+        public int clickCount = 1;
+        public enum InputButton { Left, Right, Middle }
+        public InputButton button;
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => isActiveAndEnabled;
+        protected virtual void OnRectTransformDimensionsChange() { }
+    }
+
+    public class EventTrigger : MonoBehaviour
+    {
+        [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+        [Serializable] public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+        public List<Entry> triggers = new List<Entry>();
+        public List<Entry> delegates { get { return triggers; } set { triggers = value; } }
+
+        void Execute(EventTriggerType id, BaseEventData data)
+        {
+            foreach (Entry e in triggers.ToList()) if (e.eventID == id) e.callback.Invoke(data);
+        }
+        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
+        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
+        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
+        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
+        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current => FindObjectOfType<EventSystem>();
+        /// <summary>Presses an object as a pointer would: down, up and click on its EventTriggers, then its Button or Toggle.</summary>
+        public static void Press(GameObject target)
+        {
+            var data = new PointerEventData { pointerPress = target, position = Input.mousePosition };
+            foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerDown(data);
+            foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerUp(data);
+            foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerClick(data);
+            UI.Selectable s = target.GetComponent<UI.Selectable>();
+            if (s != null && s.IsInteractable() && s.isActiveAndEnabled) s.Press();
+        }
+    }
+}
+
+namespace UnityEngine.Audio { internal static class AudioNamespace { } }
+namespace UnityEngine.Sprites { internal static class SpritesNamespace { } }
+
+namespace UnityEngine.UI
+{
+    /// <summary>Keeps the colour a graphic is drawn with.</summary>
+    public class CanvasRenderer : Component
+    {
+        Color m_color = Color.white;
+        public Color GetColor() => m_color;
+        public void SetColor(Color c) { m_color = c; }
+        public void SetAlpha(float a) { m_color.a = a; }
+        public float GetAlpha() => m_color.a;
+    }
+
+    public abstract class Graphic : UIBehaviour
+    {
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        public Material material;
+        public RectTransform rectTransform => transform as RectTransform;
+        public Canvas canvas => GetComponentInParent<Canvas>();
+        public float alpha => color.a;
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
+        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { canvasRenderer.SetColor(targetColor); }
+        public virtual void SetAllDirty() { }
+        public virtual void SetVerticesDirty() { }
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => raycastTarget;
+    }
+    public class Material : Object { }
+    public abstract class MaskableGraphic : Graphic { public bool maskable = true; }
+    public class Font : Object { }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public class Text : MaskableGraphic
+    {
+        string m_text = "";
+        public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
+        public int fontSize = 14;
+        public Font font;
+        public TextAnchor alignment;
+        public bool supportRichText = true;
+        public float preferredWidth => m_text.Length * fontSize;
+        public float preferredHeight => fontSize * (1 + m_text.Count(c => c == '\n'));
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public Sprite sprite;
+        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
+        public Type type;
+        public float fillAmount = 1f;
+        public bool preserveAspect;
+        public void SetNativeSize() { }
+        public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera) => true;
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+        public Rect uvRect = new Rect(0, 0, 1, 1);
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+        public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
+        public virtual bool IsInteractable() => interactable;
+        public virtual void Select() { }
+        /// <summary>What a click on it does.</summary>
+        public virtual void Press() { }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+        public override void Press() => onClick.Invoke();
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        public ToggleGroup group;
+        public Graphic graphic;
+        bool m_isOn;
+        public bool isOn
+        {
+            get { return m_isOn; }
+            set
+            {
+                if (m_isOn == value) return;
+                m_isOn = value;
+                if (value && group != null) foreach (Toggle t in group.Toggles.Where(t => t != this)) t.isOn = false;
+                onValueChanged.Invoke(value);
+            }
+        }
+        public override void Press()
+        {
+            if (m_isOn && group != null && !group.allowSwitchOff) return;
+            isOn = !isOn;
+        }
+    }
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+        internal IEnumerable<Toggle> Toggles => FindObjectsOfType<Toggle>().Where(t => t.group == this);
+        public bool AnyTogglesOn() => Toggles.Any(t => t.isOn);
+        public void SetAllTogglesOff() { foreach (Toggle t in Toggles) t.isOn = false; }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged = new SliderEvent();
+        public float minValue = 0f, maxValue = 1f;
+        public bool wholeNumbers;
+        public RectTransform fillRect, handleRect;
+        float m_value;
+        public float value
+        {
+            get { return m_value; }
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (v == m_value) return;
+                m_value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public float normalizedValue { get { return maxValue == minValue ? 0 : (m_value - minValue) / (maxValue - minValue); } set { this.value = minValue + value * (maxValue - minValue); } }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        [Serializable] public class ScrollEvent : UnityEvent<float> { }
+        public ScrollEvent onValueChanged = new ScrollEvent();
+        float m_value;
+        public float size = 0.2f;
+        public float value { get { return m_value; } set { float v = Mathf.Clamp01(value); if (v == m_value) return; m_value = v; onValueChanged.Invoke(v); } }
+    }
+
+    public class Dropdown : Selectable
+    {
+        [Serializable] public class OptionData
+        {
+            public string text;
+            public Sprite image;
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public OptionData(Sprite image) { this.image = image; }
+            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
+        }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+        public DropdownEvent onValueChanged = new DropdownEvent();
+        public List<OptionData> options = new List<OptionData>();
+        public Text captionText;
+        int m_value;
+        public int value
+        {
+            get { return m_value; }
+            set
+            {
+                int v = options.Count == 0 ? 0 : Mathf.Clamp(value, 0, options.Count - 1);
+                if (v == m_value) return;
+                m_value = v;
+                RefreshShownValue();
+                onValueChanged.Invoke(v);
+            }
+        }
+        public void AddOptions(List<OptionData> o) { options.AddRange(o); RefreshShownValue(); }
+        public void AddOptions(List<string> o) { options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
+        public void ClearOptions() { options.Clear(); m_value = 0; RefreshShownValue(); }
+        public void RefreshShownValue() { if (captionText != null) captionText.text = options.Count > m_value ? options[m_value].text : ""; }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public ContentType contentType;
+        public int characterLimit;
+        public bool readOnly;
+        public Text textComponent;
+        public Graphic placeholder;
+        string m_text = "";
+        public string text
+        {
+            get { return m_text; }
+            set
+            {
+                string v = value ?? "";
+                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (v == m_text) return;
+                m_text = v;
+                if (textComponent != null) textComponent.text = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public bool isFocused => false;
+        public void ActivateInputField() { }
+        /// <summary>The player types a text and ends the edit.</summary>
+        public void Type(string value) { text = value; onEndEdit.Invoke(m_text); }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+        public RectTransform content, viewport;
+        public bool horizontal = true, vertical = true, inertia = true;
+        public Scrollbar horizontalScrollbar, verticalScrollbar;
+        public Vector2 velocity;
+        Vector2 m_pos;
+        public Vector2 normalizedPosition { get { return m_pos; } set { m_pos = value; onValueChanged.Invoke(value); } }
+        public float horizontalNormalizedPosition { get { return m_pos.x; } set { normalizedPosition = new Vector2(value, m_pos.y); } }
+        public float verticalNormalizedPosition { get { return m_pos.y; } set { normalizedPosition = new Vector2(m_pos.x, value); } }
+        public void StopMovement() { velocity = Vector2.zero; }
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+    }
+
+    public class RectOffset { public int left, right, top, bottom; }
+    public abstract class LayoutGroup : UIBehaviour
+    {
+        public RectOffset padding = new RectOffset();
+        public TextAnchor childAlignment;
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+    }
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public Vector2 cellSize = new Vector2(100, 100);
+        public Vector2 spacing;
+        public Constraint constraint;
+        public int constraintCount = 2;
+    }
+    public class HorizontalLayoutGroup : LayoutGroup { public float spacing; }
+    public class VerticalLayoutGroup : LayoutGroup { public float spacing; }
+    public class ContentSizeFitter : UIBehaviour { }
+    public class LayoutElement : UIBehaviour { public float preferredWidth, preferredHeight, minWidth, minHeight; }
+
+    public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public Vector2 referenceResolution = new Vector2(1280, 720);
+        public float matchWidthOrHeight;
+        public ScreenMatchMode screenMatchMode;
+    }
+    public class Mask : UIBehaviour { }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Vector3 normal;
+        public Color32 color;
+        public Vector2 uv0;
+    }
+
+    /// <summary>A mesh as a list of vertices and triangles.</summary>
+    public class VertexHelper
+    {
+        readonly List<UIVertex> m_vertices = new List<UIVertex>();
+        readonly List<int> m_indices = new List<int>();
+        public int currentVertCount => m_vertices.Count;
+        public void Clear() { m_vertices.Clear(); m_indices.Clear(); }
+        public void AddVert(UIVertex v) => m_vertices.Add(v);
+        public void AddTriangle(int a, int b, int c) { m_indices.Add(a); m_indices.Add(b); m_indices.Add(c); }
+        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(m_indices.Select(i => m_vertices[i])); }
+        public void AddUIVertexTriangleStream(List<UIVertex> verts)
+        {
+            foreach (UIVertex v in verts) { m_indices.Add(m_vertices.Count); m_vertices.Add(v); }
+        }
+        public void PopulateUIVertex(ref UIVertex v, int i) { v = m_vertices[i]; }
+        public void SetUIVertex(UIVertex v, int i) { m_vertices[i] = v; }
+    }
+
+    public abstract class BaseMeshEffect : UIBehaviour
+    {
+        protected Graphic graphic => GetComponent<Graphic>();
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+    public class Shadow : BaseMeshEffect
+    {
+        public Color effectColor = new Color(0, 0, 0, 0.5f);
+        public Vector2 effectDistance = new Vector2(1, -1);
+        public bool useGraphicAlpha = true;
+        public override void ModifyMesh(VertexHelper vh) { }
+    }
+    public class Outline : Shadow { }
+}
