@@ -77,9 +77,16 @@ public partial class Host
     public GameObject Scripts(string name, Transform parent, params Type[] types)
     {
         GameObject go = Make(name, parent);
-        foreach (Type t in types) m_scripts.Add(Control(go, t));
-        foreach (Component c in go.GetComponents<Component>().Where(c => c.GetType().Assembly == GameAssembly)) Bind(c);
+        AddScripts(go, types);
         return go;
+    }
+
+    /// <summary>Adds scripts to an object and binds their fields.</summary>
+    public void AddScripts(GameObject go, params Type[] types)
+    {
+        var added = types.Select(t => Control(go, t)).ToList();
+        m_scripts.AddRange(added);
+        foreach (Component c in added.Where(c => c.GetType().Assembly == GameAssembly)) Bind(c);
     }
 
     /// <summary>The scene's script of that type, if it holds one.</summary>

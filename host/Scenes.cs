@@ -1,6 +1,5 @@
 // The host's scene table: for each scene the code loads, the objects its scripts need, and the
-// handlers the scene wires to its buttons. The prefab table: each Resources path the code
-// instantiates, with the components its loaders expect.
+// handlers the scene wires to its buttons. Each group of scenes is built in its own file.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -22,74 +21,36 @@ public partial class Host
                 Wire(pre.m_touch2start, pre, "OnTouchScreen");
                 break;
             case "startscene": Scripts("StartScene", canvas, typeof(StartScene)); break;
-            case "gamemode": Scripts("GameMode", canvas, typeof(GameMode)); break;
-            case "selectstory": Scripts("SelectStory", canvas, typeof(SelectStory)); break;
-            case "storycfg": Scripts("StoryCfg", canvas, typeof(StoryCfg)); break;
-            case "selectgroup": Scripts("SelectGroup", canvas, typeof(SelectGroup)); break;
-            case "CustomGroupCfg": Scripts("CusGroupCfg", canvas, typeof(CusGroupCfg)); break;
-            case "loadgame": Scripts("SaveLoad", canvas, typeof(SaveLoad)); break;
-            case "newhero": Scripts("Newhero", canvas, typeof(Newhero)); break;
-            case "l1map": Scripts("l1map", canvas, typeof(Refs), typeof(l1_logic), typeof(l1_cmd), typeof(l1_ai)); break;
-            case "l2map": Scripts("l2map", canvas, typeof(Refs), typeof(l2_battle_logic), typeof(l2_ai)); break;
-            case "multiplayerSimp": Scripts("MultiPlaySimp", canvas, typeof(MultiPlaySimp)); break;
-            case "multiplayl2": Scripts("MultiplayerL2", canvas, typeof(MultiplayerL2)); break;
+            case "gamemode": BuildGameMode(canvas); break;
+            case "selectstory": BuildSelectStory(canvas); break;
+            case "storycfg": BuildStoryCfg(canvas); break;
+            case "selectgroup": BuildSelectGroup(canvas); break;
+            case "CustomGroupCfg": BuildCustomGroupCfg(canvas); break;
+            case "loadgame": BuildLoadGame(canvas); break;
+            case "newhero": BuildNewHero(canvas); break;
+            case "l1map": BuildL1Map(canvas); break;
+            case "l2map": BuildL2Map(canvas); break;
+            case "multiplayerSimp": BuildMultiplayerSimp(canvas); break;
+            case "multiplayl2": BuildMultiplayL2(canvas); break;
             default: Debug.LogError("no scene " + name); break;
         }
     }
 
-    GameObject BuildPrefab(string path)
+    /// <summary>The strategy map as l1_ui_map looks for it: a ScrollRect holding the map, the map
+    /// holding one object per city, named by its id in id order, with l1_ui_city and a Button.</summary>
+    public l1_ui_map MapView(Transform parent)
     {
-        var sceneScripts = m_scripts.ToList();
-        m_scripts.Clear();
-        try { return Prefab(path, path.Substring(path.LastIndexOf('/') + 1)); }
-        finally { m_scripts.Clear(); m_scripts.AddRange(sceneScripts); }
-    }
-
-    GameObject Prefab(string path, string name)
-    {
-        GameObject go;
-        switch (path)
+        ScrollRect sr = (ScrollRect)Control(Make("m_scroll_map", parent), typeof(ScrollRect));
+        GameObject map = Make("map", sr.content, typeof(Image));
+        ((RectTransform)map.transform).sizeDelta = new Vector2(2000, 1200);
+        for (int id = 1; id <= CityCount; id++)
         {
-            case "Transitions/SMFadeTransition":
-            case "Transitions/SMBlindsTransition": return Make(name, null, typeof(SMTransition));
-            case "perfabs/common/adsmanager": return Make(name, null, typeof(AdsManager));
-            case "perfabs/tmp/Chartboost": return Make(name, null);
-            case "perfabs/multi/AndroidPushNotification": return Scripts(name, null, typeof(AndroidPushNotification));
-            case "perfabs/multi/IOSPushNotification": return Scripts(name, null, typeof(IOSPushNotification));
-            case "perfabs/multi/client": return Scripts(name, null, typeof(Client));
-            case "perfabs/common/sound": return Scripts(name, null, typeof(SoundManager));
-            case "perfabs/common/Button_group_cell":
-                go = Make(name, null, typeof(Button));
-                Make("Toggle", go.transform, typeof(Toggle));
-                return go;
-            case "perfabs/common/Button_hero_cell": return Scripts(name, null, typeof(Button), typeof(l1_ui_hero_cell));
-            case "perfabs/l1/l1_city":
-                go = Make(name, null);
-                Make("Image_flag", go.transform, typeof(Image));
-                Make("Text_shibing", go.transform, typeof(Text));
-                Make("Text_mastername", go.transform, typeof(Text));
-                return go;
-            case "perfabs/l2/l2_ui_army": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_army)), typeof(l2_ui_army));
-            case "perfabs/l2/l2_ui_grid_indicator": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_grid_indicater)), typeof(l2_ui_grid_indicater));
-            case "perfabs/l2/l2_ui_attack_ind": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_attack_indicater), typeof(ui_anim)), typeof(l2_ui_attack_indicater));
-            case "perfabs/l1/Anim_l1_cityselected":
-            case "perfabs/l2/l2_ui_hunluan":
-            case "perfabs/l2/l2_ui_attack_nor":
-            case "perfabs/l2/l2_ui_attack_tuji":
-            case "perfabs/l2/l2_ui_fire":
-            case "perfabs/l2/l2_ui_flag": return Scripts(name, null, typeof(Image), typeof(ui_anim));
-            case "perfabs/l2/l2_ui_attack_huoshi":
-            case "perfabs/l2/l2_ui_attack_gongshi": return Make(name, null, typeof(Image));
-            case "perfabs/multi/cell": return Scripts(name, null, typeof(Image), typeof(Button), typeof(room_cell));
+            GameObject city = Make(id.ToString(), map.transform, typeof(Image), typeof(Button), typeof(l1_ui_city));
+            city.transform.localPosition = new Vector3((id - 1) % 8 * 240 - 840, (id - 1) / 8 * 190 - 475, 0);
         }
-        return null;
+        AddScripts(map, typeof(l1_ui_map));
+        Wire(Control(map, typeof(Button)), map.GetComponent<l1_ui_map>(), "OnMapClickedInternal");
+        return map.GetComponent<l1_ui_map>();
     }
-
-    /// <summary>A button on the object whose click calls the script's OnClick, as the prefab wires it.</summary>
-    static GameObject Clickable(GameObject go, System.Type script)
-    {
-        Button b = (Button)Control(go, typeof(Button));
-        Wire(b, go.GetComponent(script), "OnClick");
-        return go;
-    }
+    public const int CityCount = 47;
 }
