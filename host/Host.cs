@@ -17,10 +17,30 @@ public partial class Host
     /// <summary>A fresh player on the given platform ("Android", "IPhonePlayer" or the desktop's).</summary>
     public Host(string platform = null)
     {
+        ResetStatics();
         Player.Reset();
         Player.Platform = platform == null ? RuntimePlatform.WindowsPlayer : (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), platform);
         Player.SceneBuilder = BuildScene;
         Player.PrefabBuilder = BuildPrefab;
+    }
+
+    static Dictionary<System.Reflection.FieldInfo, object> s_initialStatics;
+
+    /// <summary>Puts the game's static fields back to their first values, as a new process has them.</summary>
+    static void ResetStatics()
+    {
+        if (s_initialStatics != null)
+        {
+            foreach (var f in s_initialStatics) f.Key.SetValue(null, f.Value);
+            return;
+        }
+        s_initialStatics = new Dictionary<System.Reflection.FieldInfo, object>();
+        foreach (System.Type t in typeof(Datacenter).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) s_initialStatics[f] = f.GetValue(null);
+        }
     }
 
     /// <summary>Loads the first scene and runs until the screen has settled.</summary>

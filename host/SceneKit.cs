@@ -29,6 +29,8 @@ public partial class Host
         ["l2_ui_perfabs.m_army_blue1"] = 49, ["l2_ui_perfabs.m_army_blue2"] = 49, ["l2_ui_perfabs.m_army_red1"] = 49, ["l2_ui_perfabs.m_army_red2"] = 49, ["l2_ui_perfabs.m_moved_array"] = 49,
         ["l2_ui_battleinfo.m_terriansprites"] = 9, ["l2_ui_battleinfo.m_weathersprites"] = 4, ["l2_ui_battleinfo.m_windsprites"] = 9,
         ["l2_ui_map.m_mapimg"] = 47, ["l2_ui_map.m_rainsprites"] = 8, ["l2_ui_map.m_heavyrainsprites"] = 8,
+        ["ui_listv2.m_titles"] = ListColumns, ["ui_listv2_cell.m_texts"] = ListColumns,
+        ["l2_ui_MP_info.weathers"] = 4, ["l2_ui_MP_info.winddirs"] = 9, ["ui_mp_detail.m_text_nickname"] = 4, ["ui_mp_detail.m_text_shibing"] = 4, ["ui_mp_detail.m_text_shangbing"] = 4, ["ui_mp_detail.m_text_status"] = 4,
         ["ui_mp_terrian.m_sprites_terrians"] = 9, ["UI_MP_ArmyInfo.m_text_skills"] = 6, ["ui_mp_armyinfo.m_text_skills"] = 6, ["MultiPlayer.m_text_players"] = 4,
     };
 
@@ -86,7 +88,43 @@ public partial class Host
     {
         var added = types.Select(t => Control(go, t)).ToList();
         m_scripts.AddRange(added);
-        foreach (Component c in added.Where(c => c.GetType().Assembly == GameAssembly)) Bind(c);
+        foreach (Component c in added.Where(c => c.GetType().Assembly == GameAssembly)) { Bind(c); WirePanel(c); }
+    }
+
+    /// <summary>The handlers that the common dialogs wire to their own buttons wherever they are used.</summary>
+    void WirePanel(Component c)
+    {
+        switch (c)
+        {
+            case ui_confirm x: Wire(x.m_ok, x, "OnBtnOkInternal"); Wire(x.m_back, x, "OnBtnBackInternal"); break;
+            case ui_yesno x: Wire(x.m_btnyes, x, "OnYesClicked"); Wire(x.m_btnno, x, "OnNoClicked"); break;
+            case ui_msgbox x: Wire(Control(x.gameObject, typeof(Button)), x, "OnClicked"); break;
+            case ui_listv2 x: ListV2(x); break;
+        }
+    }
+
+    const int ListColumns = 8, ListRows = 10;
+
+    /// <summary>The table panel (ui_listv2): a content area ListRows rows high and one row cell per
+    /// row under the grid, each with ListColumns texts and an EventTrigger whose click calls
+    /// OnCellClicked(row); OK, back, the two sliders and four arrow buttons wired to their handlers.</summary>
+    void ListV2(ui_listv2 x)
+    {
+        Wire(x.m_ok, x, "OnBtnOkInternal"); Wire(x.m_back, x, "OnBtnBackInternal");
+        Wire(x.m_slider_v, x, "OnSliderV_change"); Wire(x.m_slider_h, x, "OnSliderH_change");
+        foreach (string arrow in new[] { "Up", "Down", "Left", "Right" })
+            Wire(Make("m_btn_" + arrow.ToLower(), x.transform, typeof(Button)).GetComponent<Button>(), x, "OnBtn" + arrow);
+        x.m_content.rectTransform.sizeDelta = new Vector2(800, ListRows * (16 + x.m_grid.spacing.y));
+        x.m_ui_cells = new ui_listv2_cell[ListRows];
+        for (int i = 0; i < ListRows; i++)
+        {
+            GameObject cell = Make("m_ui_cells[" + i + "]", x.m_grid.transform, typeof(Image));
+            AddScripts(cell, typeof(ui_listv2_cell));
+            var click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+            click.callback.AddPersistentListener(x, "OnCellClicked", i);
+            cell.AddComponent<EventTrigger>().triggers.Add(click);
+            x.m_ui_cells[i] = cell.GetComponent<ui_listv2_cell>();
+        }
     }
 
     /// <summary>The scene's script of that type, if it holds one.</summary>
@@ -145,21 +183,24 @@ public partial class Host
         {
             m_scripts.Add(c);
             Bind(c);
+            WirePanel(c);
         }
         return c;
     }
 
-    /// <summary>Wires a scene button to a handler of a script, as the scene's onClick list would.</summary>
-    public static void Wire(Component button, Component target, string method)
+    /// <summary>Wires a scene button to a handler of a script, as the scene's onClick list would
+    /// (once: wiring the same handler again changes nothing).</summary>
+    public static void Wire(Component button, Component target, string method, params object[] args)
     {
-        switch (button)
+        UnityEngine.Events.UnityEventBase e = button switch
         {
-            case Button b: b.onClick.AddPersistentListener(target, method); break;
-            case Toggle t: t.onValueChanged.AddPersistentListener(target, method); break;
-            case Slider s: s.onValueChanged.AddPersistentListener(target, method); break;
-            case Dropdown d: d.onValueChanged.AddPersistentListener(target, method); break;
-            default: throw new ArgumentException("cannot wire " + button);
-        }
+            Button b => b.onClick,
+            Toggle t => t.onValueChanged,
+            Slider s => s.onValueChanged,
+            Dropdown d => d.onValueChanged,
+            _ => throw new ArgumentException("cannot wire " + button)
+        };
+        if (!e.HasPersistentListener(target, method)) e.AddPersistentListener(target, method, args);
     }
 
     /// <summary>The field of a script, by name.</summary>

@@ -25,6 +25,7 @@ namespace UnityEngine.Events
         /// <summary>A listener the scene wires: a method of a target, with a fixed argument if given.</summary>
         public void AddPersistentListener(object target, string method, params object[] args) => m_persistent.Add(new Call { target = target, method = method, args = args.Length > 0 ? args : null });
         public int GetPersistentEventCount() => m_persistent.Count;
+        public bool HasPersistentListener(object target, string method) => m_persistent.Any(p => p.target == target && p.method == method);
         public void RemoveAllListeners() => m_runtime.Clear();
         public int ListenerCount => m_runtime.Count + m_persistent.Count;
 
