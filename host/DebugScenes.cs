@@ -5,13 +5,23 @@ using UnityEngine.UI;
 
 public partial class Host
 {
+    /// <summary>The strategy map with l1_test (woken first: it loads the data the map reads) and
+    /// l1_testattack naming the AI attack of l1_cmd.OnBtnTestAttack: city 5 (group 8) on city 6.</summary>
     void BuildL1Test(Transform canvas)
     {
+        GameObject test = Make("l1_test", canvas);
         BuildL1Map(canvas);
+        AddScripts(test, typeof(l1_test));
+        l1_testattack attack = (l1_testattack)Scripts("l1_testattack", canvas, typeof(l1_testattack)).GetComponent(typeof(l1_testattack));
+        attack.source_city = 5;
+        attack.dest_city = 6;
     }
 
+    /// <summary>The battle with l2_test (woken first: it sets up the battle the scene starts).</summary>
     void BuildL2Test(Transform canvas)
     {
+        GameObject test = Make("l2_test", canvas);
         BuildL2Map(canvas);
+        AddScripts(test, typeof(l2_test));
     }
 }

@@ -120,8 +120,8 @@ public partial class Host
     /// <summary>The one active object whose path is PATH or ends with "/PATH" and that fits.</summary>
     static GameObject Target(string path, Func<GameObject, bool> fits, out string error)
     {
-        var found = All().Where(t => fits(t.gameObject)).Where(t => { string p = PathOf(t); return p == path || p.EndsWith("/" + path); }).ToList();
-        error = found.Count == 1 ? "" : found.Count == 0 ? "nothing to use at " + path : "ambiguous: " + string.Join(", ", found.Select(PathOf));
+        var found = All().Where(t => fits(t.gameObject)).Where(t => new[] { ShownPath(t), PathOf(t) + Place(t) }.Any(p => p == path || p.EndsWith("/" + path))).ToList();
+        error = found.Count == 1 ? "" : found.Count == 0 ? "nothing to use at " + path : "ambiguous: " + string.Join(", ", found.Select(ShownPath));
         return found.Count == 1 ? found[0].gameObject : null;
     }
 
@@ -130,13 +130,32 @@ public partial class Host
 
     public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
+    /// <summary>The path as the screen shows it: an object that shares its name with an active
+    /// sibling is told apart by its place, NAME@X,Y (its local position); a command may name any
+    /// object so.</summary>
+    public static string ShownPath(Transform t)
+    {
+        if (t.parent == null) return t.name;
+        string name = t.name;
+        for (int i = 0; i < t.parent.childCount; i++)
+        {
+            Transform s = t.parent.GetChild(i);
+            if (s == t || s.name != t.name || !s.gameObject.activeSelf) continue;
+            name += Place(t);
+            break;
+        }
+        return ShownPath(t.parent) + "/" + name;
+    }
+
+    static string Place(Transform t) => "@" + Mathf.RoundToInt(t.localPosition.x) + "," + Mathf.RoundToInt(t.localPosition.y);
+
     /// <summary>Every active Text, control and GUI element, one line each.</summary>
     public static List<string> Screen()
     {
         var lines = new List<string>();
         foreach (Transform t in All())
         {
-            string p = PathOf(t);
+            string p = ShownPath(t);
             foreach (Component c in t.GetComponents<Component>())
             {
                 if (!(c is Behaviour b) || !b.enabled) continue;

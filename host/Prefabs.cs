@@ -25,7 +25,13 @@ public partial class Host
             case "perfabs/tmp/Chartboost": return Make(name, null);
             case "perfabs/multi/AndroidPushNotification": return Scripts(name, null, typeof(AndroidPushNotification));
             case "perfabs/multi/IOSPushNotification": return Scripts(name, null, typeof(IOSPushNotification));
-            case "perfabs/multi/client": return Scripts(name, null, typeof(Client));
+            case "perfabs/multi/client":
+                // The prefab's server address: this machine, at the stand-in server's port
+                // (settings SANGUO_SFS_HOST, SANGUO_SFS_PORT); the lobby's answer replaces the host.
+                go = Scripts(name, null, typeof(Client));
+                go.GetComponent<Client>().Host = System.Environment.GetEnvironmentVariable("SANGUO_SFS_HOST") ?? "localhost";
+                go.GetComponent<Client>().TcpPort = int.Parse(System.Environment.GetEnvironmentVariable("SANGUO_SFS_PORT") ?? "9933");
+                return go;
             case "perfabs/common/sound": return Scripts(name, null, typeof(SoundManager));
             case "perfabs/common/Button_group_cell":
                 go = Make(name, null, typeof(Button));

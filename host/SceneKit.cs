@@ -26,7 +26,7 @@ public partial class Host
         ["Refs.Mapimgs"] = 47, ["Refs.Items"] = 48,
         ["SoundManager.ui_common"] = 12, ["SoundManager.ui_bgm"] = 13, ["SoundManager.ui_bgm_2"] = 13, ["SoundManager.m_battle_effects"] = 15, ["SoundManager.m_pk_effects"] = 13,
         ["SoundManager.m_sc_effects"] = Enum.GetValues(typeof(STRATEGY_COMMON)).Length,
-        ["l2_ui_perfabs.m_army_blue1"] = 49, ["l2_ui_perfabs.m_army_blue2"] = 49, ["l2_ui_perfabs.m_army_red1"] = 49, ["l2_ui_perfabs.m_army_red2"] = 49, ["l2_ui_perfabs.m_moved_array"] = 49,
+        ["l2_ui_perfabs.m_army_blue1_array"] = 49, ["l2_ui_perfabs.m_army_blue2_array"] = 49, ["l2_ui_perfabs.m_army_red1_array"] = 49, ["l2_ui_perfabs.m_army_red2_array"] = 49, ["l2_ui_perfabs.m_army_moved_array"] = 49,
         ["l2_ui_battleinfo.m_terriansprites"] = 9, ["l2_ui_battleinfo.m_weathersprites"] = 4, ["l2_ui_battleinfo.m_windsprites"] = 9,
         ["l2_ui_map.m_mapimg"] = 47, ["l2_ui_map.m_rainsprites"] = 8, ["l2_ui_map.m_heavyrainsprites"] = 8,
         ["ui_listv2.m_titles"] = ListColumns, ["ui_listv2_cell.m_texts"] = ListColumns,
@@ -145,11 +145,11 @@ public partial class Host
             }
     }
 
-    object Value(Type type, string name, string key, Transform holder)
+    object Value(Type type, string name, string key, Transform holder, bool element = false)
     {
         if (type == typeof(string)) return "";
         if (type == typeof(GameObject)) return Make(name, holder);
-        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return Child(type, name, holder);
+        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return Child(type, name, holder, !element);
         if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero);
         if (type == typeof(AudioClip)) return new AudioClip { name = name };
         if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1) { name = name };
@@ -157,7 +157,7 @@ public partial class Host
         {
             Lengths.TryGetValue(key, out int n);
             Array arr = Array.CreateInstance(type.GetElementType(), n);
-            for (int i = 0; i < n; i++) arr.SetValue(Value(type.GetElementType(), name + "[" + i + "]", "", holder), i);
+            for (int i = 0; i < n; i++) arr.SetValue(Value(type.GetElementType(), name + "[" + i + "]", "", holder, true), i);
             return arr;
         }
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
@@ -169,10 +169,12 @@ public partial class Host
         return null;
     }
 
-    Component Child(Type type, string name, Transform holder)
+    /// <summary>A child holding the component; a script field may share the scene's script of its
+    /// type, an array element never does.</summary>
+    Component Child(Type type, string name, Transform holder, bool shared)
     {
         bool script = type.Assembly == GameAssembly;
-        if (script)
+        if (script && shared)
         {
             Component existing = m_scripts.FirstOrDefault(type.IsInstanceOfType);
             if (existing != null) return existing;

@@ -33,6 +33,7 @@ public class GameMode : MonoBehaviour {
 
     private void PrepareRandomStory()
     {
+        Datacenter.Instance.m_storycfg.m_cusgroup_enable = false;
         Datacenter.Instance.Retrieve("2", true);
         Datacenter.Instance.RandomMode();
     }

@@ -25,6 +25,11 @@ public class l2_test : MonoBehaviour {
           GameObject sound_go = PerfabManager.Load("perfabs/common/sound");
           sound_go.name = "sound";
         }
+        // ui_headimg reads ReleaseVersion.Instance; the marker is made as l1_test makes it.
+        if (GameObject.FindObjectOfType<ReleaseVersion>() == null) {
+          GameObject rv_go = new GameObject("ReleaseVersion");
+          rv_go.AddComponent<ReleaseVersion>();
+        }
         // Only this one scenario runs on startup; the other Test methods here are not called from
         // this class.
         TestBattle2_ai_attack();
@@ -47,6 +52,8 @@ public class l2_test : MonoBehaviour {
             Datacenter.Instance.Retrieve(Misc.m_story_idx, true);
             // PlayerGroup is set last, after Retrieve has loaded the story's data.
             Datacenter.Instance.PlayerGroup = groupid;
+            // The battle reads the player's side from the group's flag, as l1_test sets it.
+            Datacenter.Instance.GetDataGroup(groupid).m_isplayer = true;
         }
     }
     void TestGridShow1()

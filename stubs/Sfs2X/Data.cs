@@ -132,6 +132,11 @@ namespace Sfs2X.Entities.Data
             sb.Append(pad).Append('}');
         }
 
+        internal Dictionary<string, SFSDataWrapper> Entries
+        {
+            get { return m_data; }
+        }
+
         internal SFSObject DeepCopy()
         {
             SFSObject copy = new SFSObject();
@@ -242,6 +247,11 @@ namespace Sfs2X.Entities.Data
                 sb.Append('\n');
             }
             sb.Append(pad).Append(']');
+        }
+
+        internal List<SFSDataWrapper> Entries
+        {
+            get { return m_data; }
         }
 
         internal SFSArray DeepCopy()

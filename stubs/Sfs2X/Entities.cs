@@ -38,6 +38,11 @@ namespace Sfs2X.Entities.Variables
             get { return m_name; }
         }
 
+        internal object Value
+        {
+            get { return m_value; }
+        }
+
         /// <summary>Throws InvalidCastException when the value is not an int.</summary>
         public int GetIntValue()
         {
@@ -83,6 +88,11 @@ namespace Sfs2X.Entities
             get { return m_name; }
         }
 
+        internal int Id
+        {
+            get { return m_id; }
+        }
+
         /// <summary>Sets the variable on this local object only; nothing is sent to the server.</summary>
         public void SetVariable(UserVariable userVariable)
         {
@@ -103,8 +113,8 @@ namespace Sfs2X.Entities
     }
 
     /// <summary>
-    /// A room as the in-process server keeps it. All clients in the process see the same object; its
-    /// user list and variables change when the server changes them.
+    /// A room as the stand-in server keeps it, or a client's copy of it: the copy's name, group, user
+    /// list and variables are updated from each event that carries the room.
     /// </summary>
     public class Room
     {
@@ -170,6 +180,14 @@ namespace Sfs2X.Entities
                     return v;
                 }
                 return null;
+            }
+        }
+
+        internal List<RoomVariable> VariableListCopy()
+        {
+            lock (m_variables)
+            {
+                return new List<RoomVariable>(m_variables.Values);
             }
         }
 

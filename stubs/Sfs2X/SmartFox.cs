@@ -1,9 +1,13 @@
 // Stand-in for the SmartFoxServer 2X client API (Sfs2X.SmartFox): the client object, written from
-// what the game's scripts call. Not the real client library. It talks to the in-process stand-in
-// server (StandInServer.cs) instead of a socket; replies are queued and handed to the listeners
-// only inside ProcessEvents, on the thread that calls it, as the game does each frame.
+// what the game's scripts call. Not the real client library. It talks to the stand-in server
+// (StandInServer.cs) over a loopback TCP connection to cfg.Host:cfg.Port (Wire.cs); each Connect and
+// Send waits until the server has handled it. Events are queued and handed to the listeners only
+// inside ProcessEvents, on the thread that calls it, as the game does each frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Logging;
@@ -33,8 +37,22 @@ namespace Sfs2X
         private User m_mySelf;
         private Room m_lastJoinedRoom;
 
+        // The connection: the socket of a client, or, for the server's copy of a client, where its
+        // frames go.
+        private readonly Action<byte[]> m_remote;
+        private readonly SemaphoreSlim m_acks = new SemaphoreSlim(0);
+        private readonly Wire.Mirror m_mirror = new Wire.Mirror();
+        private TcpClient m_socket;
+        private volatile bool m_lost;
+
         public SmartFox()
         {
+        }
+
+        /// <summary>The stand-in server's copy of a connected client: what is queued for it is sent.</summary>
+        internal SmartFox(Action<byte[]> remote)
+        {
+            m_remote = remote;
         }
 
         /// <summary>When true, DEBUG-level messages reach log listeners; INFO and above always do.</summary>
@@ -110,7 +128,8 @@ namespace Sfs2X
         }
 
         /// <summary>
-        /// Queues CONNECTION with "success" true when cfg.Host is set (not blank), false otherwise.
+        /// Connects to the stand-in server at cfg.Host:cfg.Port; the server answers CONNECTION with
+        /// "success" true. A blank host or no server there queues CONNECTION with "success" false.
         /// </summary>
         public void Connect(ConfigData cfg)
         {
@@ -120,22 +139,41 @@ namespace Sfs2X
             }
             Config = cfg;
             Log(LogLevel.DEBUG, "Connecting to " + cfg.Host + ":" + cfg.Port + " zone " + cfg.Zone);
-            if (string.IsNullOrWhiteSpace(cfg.Host))
+            string error = "No host set";
+            if (!string.IsNullOrWhiteSpace(cfg.Host))
             {
-                Dictionary<string, object> args = new Dictionary<string, object>();
-                args["success"] = false;
-                args["errorMessage"] = "No host set";
-                Enqueue(new SFSEvent(SFSEvent.CONNECTION, args), null);
-                return;
+                try
+                {
+                    TcpClient socket = new TcpClient();
+                    if (!socket.ConnectAsync(cfg.Host, cfg.Port).Wait(5000))
+                    {
+                        throw new IOException("connection timed out");
+                    }
+                    socket.NoDelay = true;
+                    m_socket = socket;
+                    m_lost = false;
+                    Thread reader = new Thread(() => ReadLoop(socket.GetStream())) { IsBackground = true, Name = "sfs-reader" };
+                    reader.Start();
+                    WaitAck();
+                    return;
+                }
+                catch (Exception e)
+                {
+                    error = (e.InnerException ?? e).Message;
+                    m_socket = null;
+                }
             }
-            StandInServer.Instance.Connect(this);
+            Dictionary<string, object> args = new Dictionary<string, object>();
+            args["success"] = false;
+            args["errorMessage"] = error;
+            Enqueue(new SFSEvent(SFSEvent.CONNECTION, args), null);
         }
 
         /// <summary>Ends the session; CONNECTION_LOST with reason "manual" follows in ProcessEvents.</summary>
         public void Disconnect()
         {
             Log(LogLevel.DEBUG, "Disconnect");
-            StandInServer.Instance.Disconnect(this, ClientDisconnectionReason.MANUAL);
+            Write(Wire.Frame(Wire.DISCONNECT, null));
         }
 
         public void Send(IRequest request)
@@ -145,7 +183,101 @@ namespace Sfs2X
                 return;
             }
             Log(LogLevel.DEBUG, "Send " + request);
-            StandInServer.Instance.Handle(this, request);
+            if (m_socket == null || m_lost)
+            {
+                Log(LogLevel.WARN, "Not connected; request dropped: " + request);
+                return;
+            }
+            Write(Wire.Request(request));
+        }
+
+        /// <summary>Sends a frame and waits until the server has handled it.</summary>
+        private void Write(byte[] frame)
+        {
+            if (m_socket == null || m_lost)
+            {
+                return;
+            }
+            try
+            {
+                m_socket.GetStream().Write(frame, 0, frame.Length);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            WaitAck();
+        }
+
+        private void WaitAck()
+        {
+            while (!m_lost && !m_acks.Wait(100))
+            {
+            }
+        }
+
+        /// <summary>Queues each event the server sends, with the change it makes to this client's view.</summary>
+        private void ReadLoop(Stream stream)
+        {
+            bool lostSent = false;
+            try
+            {
+                byte[] frame;
+                while ((frame = Wire.ReadFrame(stream)) != null)
+                {
+                    if (frame[0] == Wire.ACK)
+                    {
+                        m_acks.Release();
+                    }
+                    else if (frame[0] == Wire.LOG)
+                    {
+                        LogLevel level;
+                        string message;
+                        Wire.Log(frame, out level, out message);
+                        Log(level, message);
+                    }
+                    else if (frame[0] == Wire.EVENT)
+                    {
+                        List<Room> rooms;
+                        SFSEvent evt = m_mirror.Event(frame, out rooms);
+                        Enqueue(evt, ApplyOf(evt, rooms));
+                        if (evt.Type == SFSEvent.CONNECTION_LOST)
+                        {
+                            lostSent = true;
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            stream.Close();
+            m_lost = true;
+            m_acks.Release();
+            if (!lostSent)
+            {
+                Dictionary<string, object> args = new Dictionary<string, object>();
+                args["reason"] = ClientDisconnectionReason.UNKNOWN;
+                Enqueue(new SFSEvent(SFSEvent.CONNECTION_LOST, args), ApplyConnectionLost);
+            }
+        }
+
+        private Action ApplyOf(SFSEvent evt, List<Room> rooms)
+        {
+            object user, room;
+            evt.Params.TryGetValue("user", out user);
+            evt.Params.TryGetValue("room", out room);
+            switch (evt.Type)
+            {
+                case SFSEvent.LOGIN: return user == null ? (Action)null : () => ApplyLogin((User)user, rooms);
+                case SFSEvent.ROOM_JOIN: return () => ApplyJoin((Room)room);
+                case SFSEvent.ROOM_ADD: return () => ApplyRoomAdd((Room)room);
+                case SFSEvent.ROOM_REMOVE: return () => ApplyRoomRemove((Room)room);
+                case SFSEvent.USER_EXIT_ROOM: return () => { if (user == m_mySelf) ApplyLeave((Room)room); };
+                case SFSEvent.CONNECTION_LOST: return ApplyConnectionLost;
+            }
+            return null;
         }
 
         /// <summary>
@@ -214,6 +346,13 @@ namespace Sfs2X
         /// <summary>Queues an event; apply (may be null) updates this client's view before listeners run.</summary>
         internal void Enqueue(BaseEvent evt, Action apply)
         {
+            if (m_remote != null)
+            {
+                object user;
+                evt.Params.TryGetValue("user", out user);
+                m_remote(Wire.Event(evt, evt.Type == SFSEvent.LOGIN && user != null ? StandInServer.Instance.RoomListCopy() : null));
+                return;
+            }
             lock (m_queueLock)
             {
                 m_queue.Enqueue(new Pending { Evt = evt, Apply = apply });
@@ -222,6 +361,11 @@ namespace Sfs2X
 
         internal void Log(LogLevel level, string message)
         {
+            if (m_remote != null)
+            {
+                m_remote(Wire.Log(level, message));
+                return;
+            }
             if (level == LogLevel.DEBUG && !Debug)
             {
                 return;

@@ -1,12 +1,16 @@
-// Stand-in for the SmartFoxServer 2X client API: a small in-process "server" shared by every
-// SmartFox object in the process. The game's real server extension is not available; this one is
-// written only from what the game's scripts send and read. It keeps accounts, sessions, rooms,
+// Stand-in for the SmartFoxServer 2X server with the game's extension: a small server that the
+// SmartFox client stand-ins of every game process reach over loopback TCP (Listen; Wire.cs). The
+// game's real server extension is not available; this one is written only from what the game's
+// scripts send and read. It keeps accounts, sessions, rooms,
 // a match queue and a plain battle state (positions, facing, formation, turns, days). It does not
 // implement the battle rules: commands other than move, facing and formation only mark the army
 // as having acted.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
@@ -16,9 +20,87 @@ using Sfs2X.Requests;
 
 namespace Sfs2X.Util
 {
-    internal sealed class StandInServer
+    public sealed class StandInServer
     {
-        public static readonly StandInServer Instance = new StandInServer();
+        internal static readonly StandInServer Instance = new StandInServer();
+
+        /// <summary>
+        /// Serves SmartFox clients at the port on every local address, on background threads, until
+        /// the process ends; returns the port (a free one when 0 is given).
+        /// </summary>
+        public static int Listen(int port)
+        {
+            TcpListener listener = new TcpListener(IPAddress.IPv6Any, port);
+            listener.Server.DualMode = true;
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient socket = listener.AcceptTcpClient();
+                    new Thread(() => Instance.Serve(socket)) { IsBackground = true, Name = "sfs-conn" }.Start();
+                }
+            }) { IsBackground = true, Name = "sfs-listen" }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        /// <summary>One client's connection: its requests are handled in order, each answered with ACK.</summary>
+        private void Serve(TcpClient socket)
+        {
+            socket.NoDelay = true;
+            NetworkStream stream = socket.GetStream();
+            object writeLock = new object();
+            Action<byte[]> send = frame =>
+            {
+                lock (writeLock)
+                {
+                    try
+                    {
+                        stream.Write(frame, 0, frame.Length);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            };
+            SmartFox client = new SmartFox(send);
+            byte[] ack = Wire.Frame(Wire.ACK, null);
+            Connect(client);
+            send(ack);
+            try
+            {
+                byte[] frame;
+                while ((frame = Wire.ReadFrame(stream)) != null)
+                {
+                    if (frame[0] == Wire.DISCONNECT)
+                    {
+                        Disconnect(client, ClientDisconnectionReason.MANUAL);
+                        send(ack);
+                        break;
+                    }
+                    IRequest request;
+                    lock (m_lock)
+                    {
+                        request = Wire.Request(frame, FindRoom);
+                    }
+                    Handle(client, request);
+                    send(ack);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Disconnect(client, ClientDisconnectionReason.UNKNOWN);
+            socket.Close();
+        }
+
+        internal List<Room> RoomListCopy()
+        {
+            lock (m_lock)
+            {
+                return new List<Room>(m_rooms);
+            }
+        }
 
         // Numbers the scripts imply: 2 "my game" cells, 21x21 battle map, weather values from 1.
         private const int MAX_GAMES_PER_USER = 2;
@@ -141,7 +223,7 @@ namespace Sfs2X.Util
 
         // ------------------------------------------------------------------ connection
 
-        public void Connect(SmartFox client)
+        internal void Connect(SmartFox client)
         {
             lock (m_lock)
             {
@@ -155,7 +237,7 @@ namespace Sfs2X.Util
             }
         }
 
-        public void Disconnect(SmartFox client, string reason)
+        internal void Disconnect(SmartFox client, string reason)
         {
             lock (m_lock)
             {
@@ -167,7 +249,7 @@ namespace Sfs2X.Util
             }
         }
 
-        /// <summary>Leaves every room, forgets the session and tells its client the connection is gone.</summary>
+        /// <summary>Leaves every room and match queue, forgets the session and tells its client the connection is gone.</summary>
         private void DropSession(Session s, string reason)
         {
             if (s.User != null)
@@ -175,6 +257,10 @@ namespace Sfs2X.Util
                 foreach (Room room in m_rooms.ToArray())
                 {
                     LeaveRoom(s, room);
+                }
+                foreach (List<Account> queue in m_queues)
+                {
+                    queue.Remove(s.Account);
                 }
             }
             m_sessions.Remove(s.Client);
@@ -184,7 +270,7 @@ namespace Sfs2X.Util
             client.Enqueue(new SFSEvent(SFSEvent.CONNECTION_LOST, args), client.ApplyConnectionLost);
         }
 
-        public void Handle(SmartFox client, IRequest request)
+        internal void Handle(SmartFox client, IRequest request)
         {
             lock (m_lock)
             {
@@ -672,7 +758,7 @@ namespace Sfs2X.Util
                 {
                     Username = accounts[i].Username,
                     Nickname = accounts[i].Nickname,
-                    Pos = i,
+                    Pos = i + 1, // seats from 1, as the detail panel counts them
                     Attacker = i % 2 == 0,
                     Assist = i >= 2
                 };
@@ -776,7 +862,13 @@ namespace Sfs2X.Util
                 // Formation values are bit flags; every low bit is allowed, formation 1 by default.
                 h.PutInt("zxbits", 0x7FFF);
                 h.PutInt("zxdf", 1);
-                h.PutIntArray("skills", new int[0]);
+                // Six skills a hero, as the army panel shows them (SKILL values 1..32).
+                int[] skills = new int[6];
+                for (int k = 0; k < 6; k++)
+                {
+                    skills[k] = (a.Id + k * 5) % 32 + 1;
+                }
+                h.PutIntArray("skills", skills);
                 heroes.AddSFSObject(h);
                 armies.AddSFSObject(ArmyData(a));
             }

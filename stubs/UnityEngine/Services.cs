@@ -204,7 +204,9 @@ namespace UnityEngine
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
-        public bool isDone => m_task.IsCompleted;
+        // A frame lasts 1/30 s in Unity, and the host runs frames at once: while the request runs, each
+        // look at isDone lets up to one frame of real time pass, so an answer comes in the game time it would.
+        public bool isDone => m_task.IsCompleted || m_task.Wait(33);
         public float progress => isDone ? 1f : 0f;
 
         public WWW(string url) : this(url, (WWWForm)null) { }
