@@ -57,8 +57,13 @@ public partial class Host
     public void Run(float seconds)
     {
         int frames = (int)Math.Round(seconds / Player.FrameTime);
-        for (int i = 0; i < frames && !Player.QuitRequested; i++) Player.Frame();
+        for (int i = 0; i < frames && !Player.QuitRequested; i++)
+        {
+            Player.Frame();
+            if (i % 3 == 2) foreach (string l in Screen()) m_glimpsed.Add(l);
+        }
     }
+    readonly HashSet<string> m_glimpsed = new HashSet<string>();
 
     /// <summary>Runs one command line and returns what changed on the screen.</summary>
     public string Execute(string line)
@@ -166,7 +171,7 @@ public partial class Host
                     case Toggle x: lines.Add(p + " [toggle " + (x.isOn ? "on" : "off") + (x.interactable ? "" : ", off") + "]"); break;
                     case Slider x: lines.Add(p + " [slider " + x.value + " of " + x.minValue + ".." + x.maxValue + "]"); break;
                     case Dropdown x: lines.Add(p + " [dropdown " + x.value + ": " + string.Join(" | ", x.options.Select(o => o.text)) + "]"); break;
-                    case InputField x: lines.Add(p + " [input \"" + x.text + "\"]"); break;
+                    case InputField x: lines.Add(p + " [input \"" + x.text.Replace("\n", "\\n") + "\"]"); break;
                     case EventTrigger x when x.triggers.Count > 0 && t.GetComponent<Selectable>() == null: lines.Add(p + " [cell]"); break;
                 }
             }
@@ -184,6 +189,8 @@ public partial class Host
         var shown = new HashSet<string>(now.Select(KeyOf));
         foreach (string l in m_screen) if (!shown.Contains(KeyOf(l))) sb.AppendLine("- " + KeyOf(l));
         foreach (string l in now) if (!old.Contains(l)) sb.AppendLine("+ " + l);
+        foreach (string l in m_glimpsed) if (!old.Contains(l) && !now.Contains(l)) sb.AppendLine("~ " + l);
+        m_glimpsed.Clear();
         if (m_sceneShown != Player.Scene) { sb.Insert(0, "scene: " + Player.Scene + "\n"); m_sceneShown = Player.Scene; }
         m_screen = now;
         return sb.ToString().TrimEnd();
