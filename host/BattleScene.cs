@@ -9,7 +9,8 @@ using UnityEngine.UI;
 public partial class Host
 {
     /// <summary>The battle: l2_battle_logic + l2_ai (+ Refs) on the root, the map view built as
-    /// l2_ui_map looks for it, every panel bound from the fields and its buttons wired.</summary>
+    /// l2_ui_map looks for it, the army sprites (l2_ui_perfabs), every panel bound from the fields
+    /// and its buttons wired, the tip bar.</summary>
     void BuildL2Map(Transform canvas)
     {
         GameObject root = Make("l2map", canvas);
@@ -21,10 +22,13 @@ public partial class Host
         logic.m_ui_attackerbase = Make("m_ui_attackerbase", logic.m_l2uimap.m_objroot, typeof(Image));
         logic.m_ui_attackerbase.SetActive(false);
         AddScripts(root, typeof(Refs), typeof(l2_battle_logic), typeof(l2_ai));
-        Scripts("l2_ui_perfabs", root.transform, typeof(l2_ui_perfabs));
         OwnParts(typeof(ui_anim), typeof(ui_headimg), typeof(ui_image), typeof(ui_dynmenu));
+        // Every animation plays its frames on an Image of its own object (ui_anim.cs:37).
+        foreach (ui_anim a in m_scripts.OfType<ui_anim>()) Control(a.gameObject, typeof(Image));
+        Scripts("l2_ui_perfabs", root.transform, typeof(l2_ui_perfabs));
 
-        // The skill animations play on the map's effect layer and are kept for the next use.
+        // The skill animations play on the map's effect layer; the battle waits for their end and
+        // plays them again (l2_ui_map.cs:756-761).
         foreach (FieldInfo f in typeof(l2_battle_logic).GetFields().Where(f => f.Name.StartsWith("m_skill_")))
         {
             var part = (Component)f.GetValue(logic);
@@ -32,40 +36,61 @@ public partial class Host
             if (part is ui_anim a) { Frames(a); a.m_auto_destroy = false; a.m_autoplay = false; }
             part.gameObject.SetActive(false);
         }
+        // The army menu and the weather menu lay their cloned buttons out in a grid; the template
+        // stays inactive (ui_dynmenu.cs:54-60).
         foreach (ui_dynmenu menu in new[] { logic.m_dynmenu_armymain, logic.m_dynmenu_subcmd })
         {
             Control(menu.gameObject, typeof(GridLayoutGroup));
-            // The menu clones its button template, which stays hidden (ui_dynmenu.cs:54-60).
-            menu.m_btn_perfabs.image.sprite = Sprite.Create(new Texture2D(64, 24), new Rect(0, 0, 64, 24), Vector2.zero);
+            menu.m_btn_perfabs.image.sprite = BlankSprite("menu", 64, 24);
             menu.m_btn_perfabs.gameObject.SetActive(false);
         }
-        foreach (ui_anim a in m_scripts.OfType<ui_anim>()) Control(a.gameObject, typeof(Image));
 
         l2_ui_confirm confirm = logic.m_l2bconfirm;
         Wire(confirm.m_btnOk, confirm, "OnOkClick");
         Wire(confirm.m_btnCancel, confirm, "OnCancelClick");
         l2_ui_dir_select dir = logic.m_uidir_select;
         Wire(dir.m_up, dir, "OnUp"); Wire(dir.m_down, dir, "OnDown"); Wire(dir.m_left, dir, "OnLeft"); Wire(dir.m_right, dir, "OnRight");
-        Zhenxing(logic.m_uizhenxing);
+        // Each formation button carries the Outline that marks the chosen one (l2_ui_zhenxing.cs:96-108).
+        l2_ui_zhenxing zx = logic.m_uizhenxing;
+        foreach (FieldInfo f in typeof(l2_ui_zhenxing).GetFields().Where(f => f.FieldType == typeof(Button)))
+        {
+            Button b = (Button)f.GetValue(zx);
+            Control(b.gameObject, typeof(Outline));
+            Wire(b, zx, "On" + f.Name.Substring(2) + "Clicked");
+        }
+        Wire(L1Button(zx.transform, "m_btn_ok", "確定"), zx, "OnOk");
+        Wire(L1Button(zx.transform, "m_btn_cancel", "取消"), zx, "OnCancel");
         // The system bar: end of turn and retreat.
-        Wire(Control(Make("m_btn_turnend", logic.m_l2uisys.transform), typeof(Button)), logic, "OnCmdTurnEnd");
-        Wire(Control(Make("m_btn_fallback", logic.m_l2uisys.transform), typeof(Button)), logic, "OnCmdFallBack");
-        // The info panel's portrait opens the hero's details.
+        Wire(L1Button(logic.m_l2uisys.transform, "m_btn_turnend", "結束"), logic, "OnCmdTurnEnd");
+        Wire(L1Button(logic.m_l2uisys.transform, "m_btn_fallback", "撤退"), logic, "OnCmdFallBack");
+        // The info panel: its portrait opens the hero's details; the start banner's text has an
+        // Outline (l2_ui_battleinfo.cs:216-218).
         l2_ui_battleinfo info = logic.m_l2uibattleinfo;
         Wire(Control(info.m_heroimage.gameObject, typeof(Button)), info, "OnClick");
         Control(Make("Text", info.m_uistartbattle.transform), typeof(Text)).gameObject.AddComponent<Outline>();
-        Wire(Control(logic.m_uihero_info.gameObject, typeof(Button)), logic.m_uihero_info, "OnClick");
+        l1_ui_heroinfo heroinfo = logic.m_uihero_info;
+        Wire(Control(heroinfo.gameObject, typeof(Button)), heroinfo, "OnClick");
+        foreach (Image skill in heroinfo.m_skills) Make("Text", skill.transform, typeof(Text));
+        // The biography text scrolls: its content sits in a ScrollRect (ui_personal.cs:95-96).
+        ui_personal personal = heroinfo.m_ui_personal;
+        ScrollRect pscroll = (ScrollRect)Control(Make("scroll", personal.transform), typeof(ScrollRect));
+        personal.m_rect_content.SetParent(pscroll.transform, false);
+        pscroll.content = personal.m_rect_content;
+        personal.gameObject.SetActive(false);
         Wire(Control(logic.m_uitalk.gameObject, typeof(Button)), logic.m_uitalk, "OnClick");
         Control(logic.m_l2uiresult.gameObject, typeof(Image));
         Control(logic.m_hpchange.gameObject, typeof(Text));
+        // The minimap closes on a click (UI_Minimap.cs:16-17).
         Control(logic.m_uiminimap.gameObject, typeof(Image));
         Control(logic.m_uiminimap.gameObject, typeof(Button));
         // The duel: tili bars run 0..100.
         logic.m_uipk.SliderHP1.maxValue = logic.m_uipk.SliderHP2.maxValue = 100;
+
+        Scripts("ui_gametip", canvas, typeof(ui_gametip));
     }
 
     /// <summary>l2_ui_map on a ScrollRect whose content is the 21x21 map (24-unit cells from 4,4),
-    /// holding the grid, army, effect and object layers; a click on the map calls OnClick.</summary>
+    /// holding the grid, object, army and effect layers; a click on the map calls OnClick.</summary>
     l2_ui_map BattleMapView(Transform parent)
     {
         ScrollRect sr = (ScrollRect)Control(Make("m_l2uimap", parent), typeof(ScrollRect));
@@ -86,24 +111,10 @@ public partial class Host
         return view;
     }
 
-    /// <summary>The formation picker: an Outline on each of the 12 buttons, each wired to its
-    /// handler, and OK / Cancel.</summary>
-    void Zhenxing(l2_ui_zhenxing zx)
-    {
-        foreach (string n in new[] { "zhuixing", "gouxing", "jixing", "heyi", "yulin", "yanyue", "fengshi", "henge", "changshe", "fangyuan", "yanxing", "shuizhen" })
-        {
-            Button b = Field<Button>(zx, "m_" + n);
-            Control(b.gameObject, typeof(Outline));
-            Wire(b, zx, "On" + n + "Clicked");
-        }
-        Wire(Control(Make("m_btn_ok", zx.transform), typeof(Button)), zx, "OnOk");
-        Wire(Control(Make("m_btn_cancel", zx.transform), typeof(Button)), zx, "OnCancel");
-    }
-
-    /// <summary>Frames for an animation that must finish (its caller waits for Completed).</summary>
+    /// <summary>Frames for an animation the battle waits to end.</summary>
     static void Frames(ui_anim a)
     {
-        a.m_frames = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+        a.m_frames = Enumerable.Range(0, 4).Select(i => BlankSprite(a.name, 24, 24)).ToArray();
         a.m_interval = 0.1f;
     }
 

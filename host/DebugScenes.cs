@@ -15,6 +15,8 @@ public partial class Host
         l1_testattack attack = (l1_testattack)Scripts("l1_testattack", canvas, typeof(l1_testattack)).GetComponent(typeof(l1_testattack));
         attack.source_city = 5;
         attack.dest_city = 6;
+        // The command bar's debug button that starts it.
+        Script<l1_logic>().m_ui_l1_cmd.transform.Find("btn_testattack").gameObject.SetActive(true);
     }
 
     /// <summary>The battle with l2_test (woken first: it sets up the battle the scene starts).</summary>

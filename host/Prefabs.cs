@@ -47,10 +47,14 @@ public partial class Host
             case "perfabs/l2/l2_ui_army": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_army)), typeof(l2_ui_army));
             case "perfabs/l2/l2_ui_grid_indicator": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_grid_indicater)), typeof(l2_ui_grid_indicater));
             case "perfabs/l2/l2_ui_attack_ind": return Clickable(Scripts(name, null, typeof(Image), typeof(l2_ui_attack_indicater), typeof(ui_anim)), typeof(l2_ui_attack_indicater));
-            case "perfabs/l1/Anim_l1_cityselected":
-            case "perfabs/l2/l2_ui_hunluan":
             case "perfabs/l2/l2_ui_attack_nor":
             case "perfabs/l2/l2_ui_attack_tuji":
+                // Played once; the battle waits for its end (l2_ui_map.cs:426-427).
+                go = Scripts(name, null, typeof(Image), typeof(ui_anim));
+                Frames(go.GetComponent<ui_anim>());
+                return go;
+            case "perfabs/l1/Anim_l1_cityselected":
+            case "perfabs/l2/l2_ui_hunluan":
             case "perfabs/l2/l2_ui_fire":
             case "perfabs/l2/l2_ui_flag": return Scripts(name, null, typeof(Image), typeof(ui_anim));
             case "perfabs/l2/l2_ui_attack_huoshi":

@@ -130,7 +130,8 @@ public partial class Host
     /// <summary>The scene's script of that type, if it holds one.</summary>
     public T Script<T>() where T : Component => (T)m_scripts.FirstOrDefault(c => c is T);
 
-    static bool Serialized(FieldInfo f) => !f.IsStatic && !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
+    /// <summary>A field the scene file sets (a [HideInInspector] one keeps its default).</summary>
+    static bool Serialized(FieldInfo f) => !f.IsStatic && !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && f.GetCustomAttribute<HideInInspector>() == null;
 
     /// <summary>Binds a script's serialized fields that nothing has set yet.</summary>
     void Bind(Component script)

@@ -20,7 +20,15 @@ public partial class Host
                 PreStart pre = Scripts("PreStart", canvas, typeof(PreStart)).GetComponent<PreStart>();
                 Wire(pre.m_touch2start, pre, "OnTouchScreen");
                 break;
-            case "startscene": Scripts("StartScene", canvas, typeof(StartScene)); break;
+            case "startscene":
+                StartScene title = Scripts("StartScene", canvas, typeof(StartScene)).GetComponent<StartScene>();
+                // The news panel holds its close button and is shown by its button (by itself on a
+                // phone); the feedback panel holds its form.
+                title.m_btn_close_news.transform.SetParent(title.m_image_news.transform, false);
+                title.m_image_news.gameObject.SetActive(false);
+                foreach (Component c in new Component[] { title.m_if_email, title.m_if_descript, title.m_tg_send_save, title.m_dp_save_idx, title.m_btn_submit, title.m_btn_close_feedback })
+                    c.transform.SetParent(title.m_panel_feedback.transform, false);
+                break;
             case "gamemode": BuildGameMode(canvas); break;
             case "selectstory": BuildSelectStory(canvas); break;
             case "storycfg": BuildStoryCfg(canvas); break;

@@ -24,6 +24,7 @@ public class Admob: Ads
 		if (DateTime.Now.Day != lastday) {
 			m_cur_day_count = 0;
 		}
+		StartCoroutine (FetchConfig ());
 #endif
 	}
 

@@ -34,10 +34,9 @@ public class GRIDXY
         return new GRIDXY(x, y);
     }
     /// <summary>
-    /// Value comparison of x and y; it does not override Equals, so == and collections still
-    /// compare references.
+    /// Value comparison of x and y, as the callers' Equals expects; == still compares references.
     /// </summary>
-    public bool Equal(object xy)
+    public override bool Equals(object xy)
     {
         if (xy == null)
         {

@@ -224,6 +224,9 @@ public class l1_ai : MonoBehaviour
 			m_l1_logic.UpdateMetaGroup ();
 			yield return 1;
 		}
+		// A battle interrupt whose faction no longer acts (dead, or no faction left in the queue)
+		// ends here too, so the player turn that follows starts fresh.
+		l1_logic.m_interrupt = L1_INTERRUPT.NONE;
 	}
 
 	void AILog (object t)

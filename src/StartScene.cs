@@ -228,8 +228,9 @@ public class StartScene : MonoBehaviour
         string filecontent = string.Empty;
         if (m_tg_send_save.isOn)
         {
-            // This is the dropdown position, passed to GameDB as the save id.
-            int saveid = m_dp_save_idx.value;
+            // Entry n is the n-th save that exists, so the slot is read from its text "存檔<slot>";
+            // entry 0, "无", gives 0, which names no save.
+            int saveid = m_dp_save_idx.value == 0 ? 0 : int.Parse(m_dp_save_idx.options[m_dp_save_idx.value].text.Substring(2));
             if (GameDB.SaveExist(saveid))
             {
                 string filepath = GameDB.GetSave(saveid);

@@ -13,11 +13,12 @@ public class UnityAds: Ads
 	static int m_cur_day_count;
 
 	/// <summary>
-	/// Enabled on every start; FetchConfig can override the flag but nothing shown here runs it.
+	/// Enabled on every start; FetchConfig, started here, can override the flag.
 	/// </summary>
 	void Awake()
 	{
 		m_enable = 1;
+		StartCoroutine (FetchConfig ());
 	}
 
 	void HandleShowResult(ShowResult result) {

@@ -2010,6 +2010,11 @@ public class l1_logic : MonoBehaviour
 		
 		string groupdeadstr = string.Format("{0}勢力滅亡...", dead_master.ToColorStr(false));
 		yield return StartCoroutine (m_uievent.Show(EVENT_ID.GROUP_DEAD, groupdeadstr));
+		// Heroes still serving it (a ruler who died with no one to succeed him) go free in their
+		// cities, which become empty, before the group itself is removed.
+		foreach (DataHero hero in groupdead.GetDataHeros ()) {
+			Datacenter.Instance.HeroGoHome (hero);
+		}
 		Datacenter.Instance.GroupDead (groupdead);
 
 		yield return StartCoroutine (CheckDead ());

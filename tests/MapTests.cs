@@ -3,68 +3,156 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>The strategy map (l1map): the month cycle, the end of the game, the turn after an AI
+/// battle and a faction that dies with its ruler.</summary>
 public class MapTests : HostTest
 {
-    readonly ITestOutputHelper m_out;
-    public MapTests(ITestOutputHelper output) { m_out = output; }
-
-    /// <summary>Boots, loads scenario 2 with group 2 (劉備, city 6) as the player and opens the map.</summary>
-    void OpenMap(int player = 2)
+    /// <summary>Boots, loads scenario 2 with group 2 (劉備, city 6) as the player, lets the setup
+    /// change the data and opens the map as storycfg's OK does. The player's officers are made
+    /// strong enough that no AI attacks them within a year (L1_AI.cs:861-871).</summary>
+    void OpenMap(Action setup = null)
     {
         Game.Start();
         Datacenter.Instance.Retrieve("2", true);
-        foreach (DataGroup g in Datacenter.Instance.Groups) g.m_isplayer = g.m_id == player;
+        foreach (DataGroup g in Datacenter.Instance.Groups) g.m_isplayer = g.m_id == 2;
+        foreach (DataHero h in Datacenter.Instance.GetDataGroup(2).GetDataHeros()) h.m_shibing = 30000;
+        setup?.Invoke();
         l1_logic.m_interrupt = L1_INTERRUPT.NONE;
         Player.LoadScene("l1map");
-        Game.Run(10);
+        Game.Run(2);
     }
 
-    bool Shown(Component c) => c != null && c.gameObject.activeInHierarchy;
+    static bool Shown(Component c) => c.gameObject.activeInHierarchy;
 
-    /// <summary>Answers whatever the map asks until the command bar is up again.</summary>
-    string Step()
+    /// <summary>Plays on as a player would until the command bar is up: answers the advisor's
+    /// words and offers, messages and the captive dialog.</summary>
+    void ToCommandBar()
     {
         l1_logic l = l1_logic.Instance;
-        if (Game.Scene != "l1map") return "scene " + Game.Scene;
-        if (Shown(l.m_ui_confirm)) return Game.Execute("click m_ui_confirm/m_ok");
-        if (Shown(l.m_ui_msgbox)) return Game.Execute("click m_ui_msgbox");
-        if (Shown(l.m_talkbox)) return Game.Execute("click m_talkbox");
-        if (Shown(l.m_uilistv2)) { Game.Execute("click m_uilistv2/m_grid/m_ui_cells[0]"); return Game.Execute("click m_uilistv2/m_ok"); }
-        if (Shown(l.m_prebattle)) return Game.Execute(l.m_prebattle.m_btnok.gameObject.activeSelf ? "click m_prebattle/m_btnok" : "click m_prebattle/m_selecthero");
-        if (Shown(l.m_uisimwar)) { Game.Run(1); return "simwar " + l.m_uisimwar.m_title.text; }
-        if (Shown(l.m_proczhanfu)) return Game.Execute("click m_btnshifang");
-        if (l.m_ui_l1_cmd.activeSelf)
+        for (int i = 0; i < 300 && !l.m_ui_l1_cmd.activeSelf; i++)
         {
-            Game.Execute("click btn_sys");
-            return Game.Execute("click m_dynmenu/1");
+            if (Shown(l.m_ui_confirm)) Game.Execute("click m_ui_confirm/m_back");
+            else if (Shown(l.m_ui_msgbox)) Game.Execute("click m_ui_msgbox");
+            else if (Shown(l.m_proczhanfu)) Game.Execute("click m_btnshifang");
+            else if (Shown(l.m_talkbox)) Game.Execute("click m_talkbox");
+            else Game.Run(1);
         }
-        Game.Run(1);
-        return "";
+        Assert.True(l.m_ui_l1_cmd.activeSelf, "no command bar: " + string.Join("\n", Host.Screen().Where(s => !s.Contains("/map/"))));
+    }
+
+    void EndMonth()
+    {
+        Game.Execute("click btn_sys");
+        Game.Execute("click m_dynmenu/1");
+        Assert.Equal("確定要結束本月的命令嗎？", l1_logic.Instance.m_ui_confirm.m_content.text);
+        Game.Execute("click m_ui_confirm/m_ok");
     }
 
     [Fact]
-    public void Timing()
+    public void TenMonthsPassWithEndOfMonthAndTheMapShowsCities()
     {
         OpenMap();
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        Game.Run(10);
-        m_out.WriteLine("300 frames idle: " + sw.ElapsedMilliseconds + " ms, objects " + Player.Roots.Sum(r => Player.Tree(r.transform, true).Count()));
+        l1_logic l = l1_logic.Instance;
+        var ai = Datacenter.Instance.Groups.Where(g => !g.m_isplayer).ToDictionary(g => g.m_id, g => (g.m_jin, g.m_liang, g.GetCities().Count));
+        ToCommandBar();
+
+        Game.Execute("click map/6");
+        Assert.Equal("平原", l.m_l1_cityinfo.m_cityname.text);
+        Assert.Equal("劉備", l.m_l1_cityinfo.m_master.text);
+        Game.Execute("click Content/map");
+        Assert.False(Shown(l.m_l1_cityinfo));
+
+        for (int month = 2; month <= 11; month++)
+        {
+            EndMonth();
+            ToCommandBar();
+            Assert.Equal(month, Datacenter.Instance.Month);
+            DataGroup me = Datacenter.Instance.GetDataGroup(2);
+            Assert.Equal(me.m_cmdnum_max, l.m_ui_info.m_cmdnum.Count(i => i.gameObject.activeSelf));
+            Assert.Equal(me.m_jin.ToString(), l.m_ui_info.m_jin.text);
+        }
+        Assert.Equal("194年11月 冬", l.m_ui_info.m_time.text);
+        Assert.Equal("劉備", l.m_ui_info.m_mastername.text);
+        Assert.Contains(Datacenter.Instance.Groups, g => ai.TryGetValue(g.m_id, out var was) && was != (g.m_jin, g.m_liang, g.GetCities().Count));
+        Assert.DoesNotContain(Player.Errors, e => e.Contains("Exception"));
     }
 
     [Fact]
-    public void Explore()
+    public void WhenOneGroupIsLeftItWinsAndTheGameGoesBackToTheTitle()
     {
         OpenMap();
-        int month = 0;
-        var sw = System.Diagnostics.Stopwatch.StartNew(); for (int i = 0; i < 20000 && Game.Scene == "l1map" && sw.Elapsed.TotalSeconds < 400; i++)
+        ToCommandBar();
+        l1_logic.Instance.Test_AllGroupDead();
+        Game.Run(70);
+        Assert.Single(Datacenter.Instance.Groups);
+        // The fallen groups' officers are free and their cities empty.
+        Assert.Equal(HEROSTATE.ZAIYE, Datacenter.Instance.GetDataHero(16).m_state);
+        Assert.Equal(0, Datacenter.Instance.GetDataCity(5).m_groupid);
+
+        EndMonth();
+        for (int i = 0; i < 10 && !Shown(l1_logic.Instance.m_ui_msgbox); i++) Game.Run(1);
+        string win = l1_logic.Instance.m_ui_msgbox.m_content.text;
+        Assert.Contains("大人擊敗了各路諸侯,于194年2月完成了統一大業", win);
+        Game.Execute("click m_ui_msgbox");
+        Game.Execute("click m_ui_msgbox");
+        Assert.Equal("startscene", Game.Scene);
+    }
+
+    [Fact]
+    public void AfterAnAiBattleTheAiTurnEndsAndThePlayerGetsTheTurn()
+    {
+        // The debug scene stages an AI attack from city 5 on the player's city 6 that failed
+        // (l1_test.TestAIAttackFail): the map opens with no AI faction left in the turn's queue.
+        Game.Start("l1test");
+        ToCommandBar();
+        Assert.Equal(L1_INTERRUPT.NONE, l1_logic.m_interrupt);
+        Assert.Equal(2, Datacenter.Instance.PlayerGroup);
+        Assert.Equal(2, Datacenter.Instance.GetDataCity(6).m_groupid);
+    }
+
+    [Fact]
+    public void AnAiAttackOnThePlayerAsksForDefendersAndOpensTheBattle()
+    {
+        // The debug scene's test-attack button sends 袁紹's city 5 against the player's city 6
+        // through the AI's own attack (L1_AI.cs:946, 1062).
+        Game.Start("l1test");
+        ToCommandBar();
+        Game.Execute("click btn_testattack");
+        l1_logic l = l1_logic.Instance;
+        for (int i = 0; i < 30 && !Shown(l.m_prebattle); i++) Game.Run(1);
+        Assert.Equal("平原 之战", l.m_prebattle.m_destcityname.text);
+        Assert.False(l.m_prebattle.m_btnback.gameObject.activeSelf);
+        Game.Execute("click m_prebattle/m_selecthero");
+        Game.Execute("click m_uilistv2/m_grid/m_ui_cells[0]");
+        Game.Execute("click m_uilistv2/m_ok");
+        Assert.Contains("1部隊", l.m_prebattle.m_text_defender_total.text);
+        Game.Execute("click m_prebattle/m_btnok");
+        Assert.Equal("l2map", Game.Scene);
+        Assert.Equal(L1_INTERRUPT.BATTLE_AI, l1_logic.m_interrupt);
+        Assert.Equal(BATTLETYPE.DEFEND, Datacenter.Instance.m_battle.m_battletype);
+        Assert.Equal(2, Datacenter.Instance.m_battle.m_groupidb);
+    }
+
+    [Fact]
+    public void ARulerDyingWithNoSuccessorEndsTheGroupAndFreesItsAdvisor()
+    {
+        // 劉繇 (group 3, city 33) is left with only his advisor 許劭 and is past his lifespan.
+        OpenMap(() =>
         {
-            string s = Step();
-            if (Datacenter.Instance.Month != month) { month = Datacenter.Instance.Month; m_out.WriteLine($"{Datacenter.Instance.Year}/{month} frame {Player.FrameCount}"); }
-            if (s.Contains("sysinfo") || s.Contains("msgbox") || s.Contains("m_prebattle") || s.Contains("simwar")) m_out.WriteLine(s);
+            foreach (int id in new[] { 27, 29, 42 }) Datacenter.Instance.HeroDead(Datacenter.Instance.GetDataHero(id));
+            Datacenter.Instance.GetDataHero(2).m_birth = 100;
+        });
+        DataHero advisor = Datacenter.Instance.GetDataHero(28);
+        for (int i = 0; i < 12 && Datacenter.Instance.GetDataGroup(3) != null; i++)
+        {
+            ToCommandBar();
+            EndMonth();
         }
-        m_out.WriteLine("end scene " + Game.Scene + " " + Datacenter.Instance.Year + "/" + Datacenter.Instance.Month);
-        foreach (string e in Player.Errors) m_out.WriteLine("ERR " + e);
+        ToCommandBar();
+        Assert.Null(Datacenter.Instance.GetDataGroup(3));
+        Assert.Equal(HEROSTATE.ZAIYE, advisor.m_state);
+        Assert.Equal(0, Datacenter.Instance.GetDataCity(33).m_groupid);
+        Assert.DoesNotContain(Player.Errors, e => e.Contains("Exception"));
     }
 }

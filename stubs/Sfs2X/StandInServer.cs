@@ -216,9 +216,22 @@ namespace Sfs2X.Util
         private int m_nextRoomId = 1;
         private int m_nextAccountNo = 1;
 
+        private readonly Timer m_turnTimer;
+
         private StandInServer()
         {
             m_rooms.Add(new Room(m_nextRoomId++, "hall", "default", false));
+            // A turn whose time is up passes to the next player, checked each second.
+            m_turnTimer = new Timer(_ =>
+            {
+                lock (m_lock)
+                {
+                    foreach (Game g in new List<Game>(m_games.Values))
+                    {
+                        CheckTurnTimeout(g);
+                    }
+                }
+            }, null, 1000, 1000);
         }
 
         // ------------------------------------------------------------------ connection
@@ -1125,10 +1138,26 @@ namespace Sfs2X.Util
                 ToRoom(g.Room, "gameover", over);
                 return;
             }
+            // The armies may act again; the clients learn it from ACTED atoms, as they show them grey.
+            SFSArray atoms = new SFSArray();
             foreach (Army a in g.Armies)
             {
+                if (a.Acted)
+                {
+                    SFSObject acted = new SFSObject();
+                    acted.PutInt("cmd", ATOM_ACTED);
+                    acted.PutInt("armyid", a.Id);
+                    acted.PutBool("acted", false);
+                    atoms.AddSFSObject(acted);
+                }
                 a.Acted = false;
                 a.Moved = false;
+            }
+            if (atoms.Size() > 0)
+            {
+                SFSObject note = new SFSObject();
+                note.PutSFSArray("aaa", atoms);
+                ToRoom(g.Room, "notify.atomaction", note);
             }
             g.TurnDeadline = DateTime.UtcNow.AddSeconds(TURN_SECONDS);
             SFSObject change = new SFSObject();

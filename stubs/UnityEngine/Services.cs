@@ -92,9 +92,10 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_down.Contains(key);
         public static bool GetKey(KeyCode key) => s_down.Contains(key);
-        public static bool GetMouseButton(int button) => s_mouse.Contains(button);
-        public static bool GetMouseButtonDown(int button) => s_mouse.Contains(button);
-        public static bool GetMouseButtonUp(int button) => s_mouse.Contains(button);
+        // The mouse buttons are also the keys Mouse0.. (as in Unity), so `key Mouse1` presses the right button.
+        public static bool GetMouseButton(int button) => s_mouse.Contains(button) || s_down.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetMouseButton(button);
+        public static bool GetMouseButtonUp(int button) => GetMouseButton(button);
         public static Touch GetTouch(int index) => new Touch { fingerId = index, position = mousePosition };
     }
 
