@@ -21,7 +21,7 @@ public partial class Host
         ["ui_heroeditor.m_text_skills"] = 6, ["ui_heroeditor.m_image_zhenxing"] = 12, ["ui_selectface.m_image_faces"] = 16,
         ["l1_ui_map.m_mainmap_season"] = 4, ["l1_ui_groupinfo.m_seasons"] = 4, ["l1_ui_groupinfo.m_cmdnum"] = 7,
         ["l1_ui_heroinfo.m_zhenxings"] = 12, ["l1_ui_heroinfo.m_skills"] = 6,
-        ["ui_prebattle.m_heroname"] = 5, ["ui_prebattle.m_text_zhenxing"] = 5, ["ui_prebattle.m_shibing"] = 5, ["ui_prebattle.m_image_zhenxing"] = 5, ["ui_prebattle.m_zhenxing_sprites"] = 12,
+        ["ui_prebattle.m_heroname"] = 5, ["ui_prebattle.m_text_zhenxing"] = 5, ["ui_prebattle.m_shibing"] = 5, ["ui_prebattle.m_image_zhenxing"] = 5, ["ui_prebattle.m_btn_zhenxing"] = 5, ["ui_prebattle.m_zhenxing_sprites"] = 12,
         ["ui_season.m_bg_refs"] = 4, ["ui_season.m_seasontext_refs"] = 4, ["ui_event.m_eventsprites"] = 25,
         ["Refs.Mapimgs"] = 47, ["Refs.Items"] = 48,
         ["SoundManager.ui_common"] = 12, ["SoundManager.ui_bgm"] = 13, ["SoundManager.ui_bgm_2"] = 13, ["SoundManager.m_battle_effects"] = 15, ["SoundManager.m_pk_effects"] = 13,
