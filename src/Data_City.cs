@@ -84,8 +84,8 @@ public class DataCity
     }
 
     /// <summary>
-    /// The setter keeps each hero's m_dandang in step: the old officer returns to NEIZHENG and the
-    /// new one gets DEV_SHANGYE.
+    /// The setter keeps each hero's m_dandang in step: the old officer, unless he has taken another
+    /// duty meanwhile, returns to NEIZHENG and the new one gets DEV_SHANGYE.
     /// </summary>
     public DataHero DevShangye
     {
@@ -101,7 +101,7 @@ public class DataCity
             {
                 return;
             }
-            if (m_citydev.m_shangye != null)
+            if (m_citydev.m_shangye != null && m_citydev.m_shangye.m_dandang == HERO_DANDANG.DEV_SHANGYE)
             {
                 m_citydev.m_shangye.m_dandang = HERO_DANDANG.NEIZHENG;
             }
@@ -128,7 +128,7 @@ public class DataCity
             {
                 return;
             }
-            if (m_citydev.m_nongye != null)
+            if (m_citydev.m_nongye != null && m_citydev.m_nongye.m_dandang == HERO_DANDANG.DEV_NONGYE)
             {
                 m_citydev.m_nongye.m_dandang = HERO_DANDANG.NEIZHENG;
             }
@@ -155,7 +155,7 @@ public class DataCity
             {
                 return;
             }
-            if (m_citydev.m_fangzhai != null)
+            if (m_citydev.m_fangzhai != null && m_citydev.m_fangzhai.m_dandang == HERO_DANDANG.DEV_FANGZAI)
             {
                 m_citydev.m_fangzhai.m_dandang = HERO_DANDANG.NEIZHENG;
             }
@@ -182,7 +182,7 @@ public class DataCity
             {
                 return;
             }
-            if (m_citydev.m_chengfang != null)
+            if (m_citydev.m_chengfang != null && m_citydev.m_chengfang.m_dandang == HERO_DANDANG.DEV_CHENGFANG)
             {
                 m_citydev.m_chengfang.m_dandang = HERO_DANDANG.NEIZHENG;
             }

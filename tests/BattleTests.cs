@@ -59,10 +59,16 @@ public class BattleTests : HostTest
         Assert.False(r.StartsWith("nothing") || r.StartsWith("ambiguous") || r.StartsWith("not interactable"), r);
     }
 
-    /// <summary>The cell (x, y) of the grid indicators offered.</summary>
-    void Cell(int x, int y) => Click($"m_gridroot/l2_ui_grid_indicator(Clone)@{16 + 24 * x},{16 + 24 * y}");
-    /// <summary>The target marker on (x, y).</summary>
-    void Target(int x, int y) => Click($"m_effectroot/l2_ui_attack_ind(Clone)@{16 + 24 * x},{16 + 24 * y}");
+    /// <summary>The cell (x, y) of the grid indicators offered, once they are.</summary>
+    void Cell(int x, int y) => Marker("m_gridroot/l2_ui_grid_indicator(Clone)", x, y);
+    /// <summary>The target marker on (x, y), once the markers are shown.</summary>
+    void Target(int x, int y) => Marker("m_effectroot/l2_ui_attack_ind(Clone)", x, y);
+
+    void Marker(string path, int x, int y)
+    {
+        Until(() => Shown(path));
+        Click($"{path}@{16 + 24 * x},{16 + 24 * y}");
+    }
 
     /// <summary>Opens an army's menu and picks a command by its label.</summary>
     void Command(int hero, string label)
@@ -83,10 +89,7 @@ public class BattleTests : HostTest
     void Place(int armies)
     {
         for (int i = 0; i <= armies; i++)
-        {
-            Until(() => Shown("l2_ui_grid_indicator(Clone)"));
             if (i < armies) Cell(9 + i % 3, 1 + i / 3); else Cell(8, 0);
-        }
         Until(PlayerTurn);
     }
 
@@ -109,8 +112,23 @@ public class BattleTests : HostTest
         // 關羽, 張飛 and 簡雍 (group 2, from city 6) attack 南皮 (city 5) held by 顏良.
         Battle(2, 5, new[] { 4, 5, 6 }, new[] { 17 });
         Place(3);
-        // 關羽 moves onto a city tile, faces left: the tile is taken.
+        // The right button opens the minimap, a click closes it; the info panel's portrait shows
+        // the last army tapped; a tap on the map closes the army menu; Back leaves a move unmade.
+        Game.Execute("key Mouse1");
+        Assert.True(Shown("m_uiminimap"));
+        Click("m_uiminimap");
         Put(4, 8, 7);
+        Click("m_armyroot/4");
+        Click("m_heroimage");
+        Assert.Contains(Host.Screen(), l => l.EndsWith("m_uiherolifo/m_name: 關羽"));
+        Click("m_uiherolifo");
+        Click("m_map");
+        Assert.Empty(Menu());
+        Command(4, "移動");
+        Click("m_l2bconfirm/m_btnCancel");
+        Until(PlayerTurn);
+        Assert.Equal((8, 7, false), (Army(4).GridXY.x, Army(4).GridXY.y, Army(4).Acted));
+        // 關羽 moves onto a city tile, faces left: the tile is taken.
         Command(4, "移動");
         Cell(8, 8);
         if (Menu().Count > 0) Click("m_l2bconfirm/m_btnCancel");
@@ -143,19 +161,23 @@ public class BattleTests : HostTest
     [Fact]
     public void AttackTogetherArrowsFireArrowsAndCharge()
     {
-        // 劉備 (鶴翼), 關羽, 張飛 and 簡雍 close round 顏良; 孫乾, with fire arrows, faces 文醜.
+        // 劉備 (鶴翼), 關羽, 張飛 and 簡雍 close round 顏良; 孫乾, with fire arrows, faces 文醜
+        // (his skills, 藤甲 among them, off).
         Battle(2, 5, new[] { 3, 4, 5, 6, 40 }, new[] { 17, 18 });
         Place(5);
         Logic.SendMessage("UpdateWeather", WEATHER.FINE);
-        Put(3, 9, 8); Put(4, 8, 9); Put(5, 10, 9); Put(6, 9, 10);
+        Put(3, 9, 8); Put(4, 8, 7); Put(5, 10, 9); Put(6, 9, 10);
         Put(18, 5, 5); Put(40, 5, 6);
         Army(5).Zhenxing = ZHENXING.FENGSHI;
         Skill(40, SKILL.HUOJIAN);
         Army(18).m_dataarmy.m_hero.m_skill_valid = 0;
         int yan = Army(17).Shibing, wen = Army(18).Shibing;
+        // 關羽 marches up beside 顏良 and attacks from the menu offered after the move.
+        Command(4, "移動");
+        Cell(8, 9);
         foreach (var (hero, label, x, y) in new[] { (4, "攻擊", 9, 9), (3, "一齊", 9, 9), (6, "弓矢", 9, 9), (5, "突擊", 9, 9), (40, "火矢", 5, 5) })
         {
-            Command(hero, label);
+            if (hero == 4) Menu(label); else Command(hero, label);
             Target(x, y);
             Until(() => PlayerTurn() && (Army(hero).Acted || Logic.m_army_groupa.All(a => !a.Acted)));
         }
@@ -280,7 +302,6 @@ public class BattleTests : HostTest
         Skill(5, SKILL.CHENZHUO);
         Army(5).Hunluan = true;
         EndTurns(1);
-        Until(() => Shown("l2_ui_grid_indicator(Clone)"));
         Cell(11, 1);
         Until(PlayerTurn);
         Assert.Equal(29, b.m_remaintime);
@@ -300,10 +321,8 @@ public class BattleTests : HostTest
         Command(4, "攻擊");
         Target(9, 9);
         Assert.True(Result());
-        Assert.True(b.m_win && Army17Dead(b));
+        Assert.True(b.m_win && b.m_groupb[0].m_dead);
     }
-
-    static bool Army17Dead(DataBattle b) => b.m_groupb.Single(a => a.m_hero.m_id == 17).m_dead;
 
     [Fact]
     public void AiAttackDefendedWhenTheDaysRunOut()
