@@ -4241,7 +4241,7 @@ public class l1_cmd : MonoBehaviour
         // An ally that is also allied with the enemy declines.
         if (gr_selected_enemy.m_jiemeng_month > 0)
         {
-            string str_deny_by_bothside_allies = string.Format("我軍已經與{0}軍結為盟友，我絕不會背叛盟友。", selected_group.Master.ToColorStr(true));
+            string str_deny_by_bothside_allies = string.Format("我軍已經與{0}軍結為盟友，我絕不會背叛盟友。", Datacenter.Instance.GetDataGroup(enemy_group_id).Master.ToColorStr(true));
             m_talkbox.Show(selected_group.Master.m_id, str_deny_by_bothside_allies, 0.0f, true);
             while (!m_talkbox.Clicked)
             {
