@@ -110,9 +110,6 @@ public partial class Host
             panel.gameObject.SetActive(false);
 
         Scripts("ui_gametip", canvas, typeof(ui_gametip));
-        NeizhengPanels(logic);
-        RenshiPanels(logic);
-        JunshiPanels(logic);
     }
 
     /// <summary>A scene button with a label.</summary>
