@@ -50,16 +50,6 @@ public partial class Host
         Wire(confirm.m_btnCancel, confirm, "OnCancelClick");
         l2_ui_dir_select dir = logic.m_uidir_select;
         Wire(dir.m_up, dir, "OnUp"); Wire(dir.m_down, dir, "OnDown"); Wire(dir.m_left, dir, "OnLeft"); Wire(dir.m_right, dir, "OnRight");
-        // Each formation button carries the Outline that marks the chosen one (l2_ui_zhenxing.cs:96-108).
-        l2_ui_zhenxing zx = logic.m_uizhenxing;
-        foreach (FieldInfo f in typeof(l2_ui_zhenxing).GetFields().Where(f => f.FieldType == typeof(Button)))
-        {
-            Button b = (Button)f.GetValue(zx);
-            Control(b.gameObject, typeof(Outline));
-            Wire(b, zx, "On" + f.Name.Substring(2) + "Clicked");
-        }
-        Wire(L1Button(zx.transform, "m_btn_ok", "確定"), zx, "OnOk");
-        Wire(L1Button(zx.transform, "m_btn_cancel", "取消"), zx, "OnCancel");
         // The system bar: end of turn and retreat.
         Wire(L1Button(logic.m_l2uisys.transform, "m_btn_turnend", "結束"), logic, "OnCmdTurnEnd");
         Wire(L1Button(logic.m_l2uisys.transform, "m_btn_fallback", "撤退"), logic, "OnCmdFallBack");

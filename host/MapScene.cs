@@ -93,16 +93,6 @@ public partial class Host
         Wire(dengyong.m_back, dengyong, "OnBtnBackInternal");
         Wire(dengyong.m_change, dengyong, "OnBtnChangeInternal");
 
-        // Each formation button carries the Outline that marks the chosen one (l2_ui_zhenxing.cs:96-108).
-        l2_ui_zhenxing zx = logic.m_uizhenxing;
-        foreach (FieldInfo f in typeof(l2_ui_zhenxing).GetFields().Where(f => f.FieldType == typeof(Button)))
-        {
-            Button b = (Button)f.GetValue(zx);
-            Control(b.gameObject, typeof(Outline));
-            Wire(b, zx, "On" + f.Name.Substring(2) + "Clicked");
-        }
-        Wire(L1Button(zx.transform, "btn_ok", "確定"), zx, "OnOk");
-        Wire(L1Button(zx.transform, "btn_cancel", "取消"), zx, "OnCancel");
 
         // Panels the scripts show themselves and the scene keeps hidden until then (the rest are
         // closed by CloseDynUI when the map starts).

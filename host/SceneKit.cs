@@ -100,6 +100,17 @@ public partial class Host
             case ui_yesno x: Wire(x.m_btnyes, x, "OnYesClicked"); Wire(x.m_btnno, x, "OnNoClicked"); break;
             case ui_msgbox x: Wire(Control(x.gameObject, typeof(Button)), x, "OnClicked"); break;
             case ui_listv2 x: ListV2(x); break;
+            case l2_ui_zhenxing x:
+                // Each formation button carries the Outline that marks the chosen one (l2_ui_zhenxing.cs:96-108).
+                foreach (FieldInfo f in typeof(l2_ui_zhenxing).GetFields().Where(f => f.FieldType == typeof(Button)))
+                {
+                    Button b = (Button)f.GetValue(x);
+                    Control(b.gameObject, typeof(Outline));
+                    Wire(b, x, "On" + f.Name.Substring(2) + "Clicked");
+                }
+                Wire(L1Button(x.transform, "m_btn_ok", "確定"), x, "OnOk");
+                Wire(L1Button(x.transform, "m_btn_cancel", "取消"), x, "OnCancel");
+                break;
         }
     }
 

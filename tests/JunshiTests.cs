@@ -209,7 +209,7 @@ public class JunshiTests : HostTest
         Play("click map/7", "click m_prebattle/m_selecthero");
         Pick("關羽", "張飛");
         Assert.Equal("8000    2部隊", L.m_prebattle.m_text_attacker_total.text);
-        Play("click m_prebattle/m_btn_zhenxing[0]", "click m_uizhenxing/m_changshe", "click m_uizhenxing/btn_ok");
+        Play("click m_prebattle/m_btn_zhenxing[0]", "click m_uizhenxing/m_changshe", "click m_uizhenxing/m_btn_ok");
         Assert.Equal(ZHENXING.CHANGSHE, Hero(4).Zhengxing);
 
         // An ally that is allied with the enemy too says no.
