@@ -23,8 +23,6 @@ public partial class Host
         logic.m_ui_attackerbase.SetActive(false);
         AddScripts(root, typeof(Refs), typeof(l2_battle_logic), typeof(l2_ai));
         OwnParts(typeof(ui_anim), typeof(ui_headimg), typeof(ui_image), typeof(ui_dynmenu));
-        // Every animation plays its frames on an Image of its own object (ui_anim.cs:37).
-        foreach (ui_anim a in m_scripts.OfType<ui_anim>()) Control(a.gameObject, typeof(Image));
         Scripts("l2_ui_perfabs", root.transform, typeof(l2_ui_perfabs));
 
         // The skill animations play on the map's effect layer; the battle waits for their end and
@@ -45,11 +43,6 @@ public partial class Host
             menu.m_btn_perfabs.gameObject.SetActive(false);
         }
 
-        l2_ui_confirm confirm = logic.m_l2bconfirm;
-        Wire(confirm.m_btnOk, confirm, "OnOkClick");
-        Wire(confirm.m_btnCancel, confirm, "OnCancelClick");
-        l2_ui_dir_select dir = logic.m_uidir_select;
-        Wire(dir.m_up, dir, "OnUp"); Wire(dir.m_down, dir, "OnDown"); Wire(dir.m_left, dir, "OnLeft"); Wire(dir.m_right, dir, "OnRight");
         // The system bar: end of turn and retreat.
         Wire(L1Button(logic.m_l2uisys.transform, "m_btn_turnend", "結束"), logic, "OnCmdTurnEnd");
         Wire(L1Button(logic.m_l2uisys.transform, "m_btn_fallback", "撤退"), logic, "OnCmdFallBack");
@@ -58,16 +51,7 @@ public partial class Host
         l2_ui_battleinfo info = logic.m_l2uibattleinfo;
         Wire(Control(info.m_heroimage.gameObject, typeof(Button)), info, "OnClick");
         Control(Make("Text", info.m_uistartbattle.transform), typeof(Text)).gameObject.AddComponent<Outline>();
-        l1_ui_heroinfo heroinfo = logic.m_uihero_info;
-        Wire(Control(heroinfo.gameObject, typeof(Button)), heroinfo, "OnClick");
-        foreach (Image skill in heroinfo.m_skills) Make("Text", skill.transform, typeof(Text));
-        // The biography text scrolls: its content sits in a ScrollRect (ui_personal.cs:95-96).
-        ui_personal personal = heroinfo.m_ui_personal;
-        ScrollRect pscroll = (ScrollRect)Control(Make("scroll", personal.transform), typeof(ScrollRect));
-        personal.m_rect_content.SetParent(pscroll.transform, false);
-        pscroll.content = personal.m_rect_content;
-        personal.gameObject.SetActive(false);
-        Wire(Control(logic.m_uitalk.gameObject, typeof(Button)), logic.m_uitalk, "OnClick");
+        logic.m_uihero_info.m_ui_personal.gameObject.SetActive(false);
         Control(logic.m_l2uiresult.gameObject, typeof(Image));
         Control(logic.m_hpchange.gameObject, typeof(Text));
         // The minimap closes on a click (UI_Minimap.cs:16-17).
@@ -122,6 +106,7 @@ public partial class Host
                         Component own = Control(Make(f.Name, s.transform), f.FieldType);
                         m_scripts.Add(own);
                         Bind(own);
+                        WirePanel(own);
                         seen.Add(own);
                         f.SetValue(s, own);
                     }

@@ -14,9 +14,7 @@ public partial class Host
     {
         l1_ui_map map = MapView(canvas);
         GameObject root = Scripts("l1map", canvas, typeof(Refs), typeof(l1_logic), typeof(l1_cmd), typeof(l1_ai));
-        L1OwnWidgets(typeof(ui_anim), typeof(ui_headimg));
-        // Every animation plays its frames on an Image of its own object (ui_anim.cs:37).
-        foreach (ui_anim a in m_scripts.OfType<ui_anim>()) Control(a.gameObject, typeof(Image));
+        OwnParts(typeof(ui_anim), typeof(ui_headimg));
         l1_logic logic = root.GetComponent<l1_logic>();
         l1_cmd cmd = root.GetComponent<l1_cmd>();
 
@@ -51,16 +49,6 @@ public partial class Host
         logic.m_dynmenu.m_btn_perfabs.image.sprite = BlankSprite("menu", 96, 32);
         logic.m_dynmenu.m_btn_perfabs.gameObject.SetActive(false);
 
-        Wire(Control(logic.m_talkbox.gameObject, typeof(Button)), logic.m_talkbox, "OnClick");
-
-        l1_ui_heroinfo heroinfo = logic.m_l1_heroinfo;
-        Wire(Control(heroinfo.gameObject, typeof(Button)), heroinfo, "OnClick");
-        foreach (Image skill in heroinfo.m_skills) Make("Text", skill.transform, typeof(Text));
-        // The biography text scrolls: its content sits in a ScrollRect (ui_personal.cs:95-96).
-        ui_personal personal = logic.m_uipersonal;
-        ScrollRect pscroll = (ScrollRect)Control(Make("scroll", personal.transform), typeof(ScrollRect));
-        personal.m_rect_content.SetParent(pscroll.transform, false);
-        pscroll.content = personal.m_rect_content;
 
         ui_prebattle pre = logic.m_prebattle;
         Wire(pre.m_selecthero, pre, "OnBtnSelectHero");
@@ -111,22 +99,4 @@ public partial class Host
     }
 
     static Sprite BlankSprite(string name, int w, int h) => Sprite.Create(new Texture2D(w, h) { name = name }, new Rect(0, 0, w, h), Vector2.zero);
-
-    /// <summary>Gives every field of these widget types its own object under the script holding the
-    /// field (each head image or animation sits in its own place in the scene), where the generic
-    /// binding pointed several fields at the first one made.</summary>
-    public void L1OwnWidgets(params Type[] types)
-    {
-        foreach (Component s in m_scripts.ToList())
-            for (Type t = s.GetType(); t != null && t.Assembly == GameAssembly; t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => Serialized(f) && types.Contains(f.FieldType)))
-                {
-                    Component v = (Component)f.GetValue(s);
-                    if (v == null || (v.name == f.Name && v.transform.parent == s.transform)) continue;
-                    Component own = Control(Make(f.Name, s.transform), f.FieldType);
-                    m_scripts.Add(own);
-                    Bind(own);
-                    f.SetValue(s, own);
-                }
-    }
 }

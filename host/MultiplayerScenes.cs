@@ -38,7 +38,6 @@ public partial class Host
                 Frames(a);
                 a.m_auto_destroy = false;
                 a.m_autoplay = false;
-                Control(a.gameObject, typeof(Image));
                 a.gameObject.SetActive(false);
             }
         // The menu lays its buttons out in a grid, copying a hidden template button (ui_dynmenu.cs:54-60).
@@ -46,10 +45,6 @@ public partial class Host
         Control(menu.gameObject, typeof(GridLayoutGroup));
         menu.m_btn_perfabs.image.sprite = Sprite.Create(new Texture2D(64, 24), new Rect(0, 0, 64, 24), Vector2.zero);
         menu.m_btn_perfabs.gameObject.SetActive(false);
-        Wire(l2.m_l2bconfirm.m_btnOk, l2.m_l2bconfirm, "OnOkClick");
-        Wire(l2.m_l2bconfirm.m_btnCancel, l2.m_l2bconfirm, "OnCancelClick");
-        l2_ui_dir_select dir = l2.m_l2dirselect;
-        Wire(dir.m_up, dir, "OnUp"); Wire(dir.m_down, dir, "OnDown"); Wire(dir.m_left, dir, "OnLeft"); Wire(dir.m_right, dir, "OnRight");
         Control(l2.m_l2uihpchange.gameObject, typeof(Text));
         // The formation buttons carry the Outline that marks the chosen one (ui_mp_zhenxing.cs:123-138).
         foreach (Button b in l2.m_l2uiformat.GetComponentsInChildren<Button>(true))

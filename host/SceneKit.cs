@@ -100,6 +100,21 @@ public partial class Host
             case ui_yesno x: Wire(x.m_btnyes, x, "OnYesClicked"); Wire(x.m_btnno, x, "OnNoClicked"); break;
             case ui_msgbox x: Wire(Control(x.gameObject, typeof(Button)), x, "OnClicked"); break;
             case ui_listv2 x: ListV2(x); break;
+            // Every animation plays its frames on an Image of its own object (ui_anim.cs:37).
+            case ui_anim x: Control(x.gameObject, typeof(Image)); break;
+            case ui_talk x: Wire(Control(x.gameObject, typeof(Button)), x, "OnClick"); break;
+            case l1_ui_heroinfo x:
+                Wire(Control(x.gameObject, typeof(Button)), x, "OnClick");
+                foreach (Image skill in x.m_skills) Make("Text", skill.transform, typeof(Text));
+                break;
+            case ui_personal x:
+                // The biography text scrolls: its content sits in a ScrollRect (ui_personal.cs:95-96).
+                ScrollRect scroll = (ScrollRect)Control(Make("scroll", x.transform), typeof(ScrollRect));
+                x.m_rect_content.SetParent(scroll.transform, false);
+                scroll.content = x.m_rect_content;
+                break;
+            case l2_ui_confirm x: Wire(x.m_btnOk, x, "OnOkClick"); Wire(x.m_btnCancel, x, "OnCancelClick"); break;
+            case l2_ui_dir_select x: Wire(x.m_up, x, "OnUp"); Wire(x.m_down, x, "OnDown"); Wire(x.m_left, x, "OnLeft"); Wire(x.m_right, x, "OnRight"); break;
             case l2_ui_zhenxing x:
                 // Each formation button carries the Outline that marks the chosen one (l2_ui_zhenxing.cs:96-108).
                 foreach (FieldInfo f in typeof(l2_ui_zhenxing).GetFields().Where(f => f.FieldType == typeof(Button)))
