@@ -43,7 +43,7 @@ public partial class Host
         // The menu lays its buttons out in a grid, copying a hidden template button (ui_dynmenu.cs:54-60).
         ui_dynmenu menu = l2.m_l2dynmenu1;
         Control(menu.gameObject, typeof(GridLayoutGroup));
-        menu.m_btn_perfabs.image.sprite = Sprite.Create(new Texture2D(64, 24), new Rect(0, 0, 64, 24), Vector2.zero);
+        menu.m_btn_perfabs.image.sprite = BlankSprite("menu", 64, 24);
         menu.m_btn_perfabs.gameObject.SetActive(false);
         Control(l2.m_l2uihpchange.gameObject, typeof(Text));
         // The formation buttons carry the Outline that marks the chosen one (ui_mp_zhenxing.cs:123-138).

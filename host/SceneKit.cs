@@ -31,7 +31,7 @@ public partial class Host
         ["l2_ui_map.m_mapimg"] = 47, ["l2_ui_map.m_rainsprites"] = 8, ["l2_ui_map.m_heavyrainsprites"] = 8,
         ["ui_listv2.m_titles"] = ListColumns, ["ui_listv2_cell.m_texts"] = ListColumns,
         ["l2_ui_MP_info.weathers"] = 4, ["l2_ui_MP_info.winddirs"] = 9, ["ui_mp_detail.m_text_nickname"] = 4, ["ui_mp_detail.m_text_shibing"] = 4, ["ui_mp_detail.m_text_shangbing"] = 4, ["ui_mp_detail.m_text_status"] = 4,
-        ["ui_mp_terrian.m_sprites_terrians"] = 9, ["UI_MP_ArmyInfo.m_text_skills"] = 6, ["ui_mp_armyinfo.m_text_skills"] = 6, ["MultiPlayer.m_text_players"] = 4,
+        ["ui_mp_terrian.m_sprites_terrians"] = 9, ["ui_mp_armyinfo.m_text_skills"] = 6, ["MultiPlayer.m_text_players"] = 4,
     };
 
     static readonly Assembly GameAssembly = typeof(Datacenter).Assembly;
@@ -177,7 +177,7 @@ public partial class Host
         if (type == typeof(string)) return "";
         if (type == typeof(GameObject)) return Make(name, holder);
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return Child(type, name, holder, !element);
-        if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero);
+        if (type == typeof(Sprite)) return BlankSprite(name, 1, 1);
         if (type == typeof(AudioClip)) return new AudioClip { name = name };
         if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1) { name = name };
         if (type.IsArray)

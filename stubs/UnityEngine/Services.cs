@@ -40,8 +40,7 @@ namespace UnityEngine
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         /// <summary>Whether the player is an unaltered build: this stand-in is not one.</summary>
         public static bool genuine => false;
-        public static readonly List<string> OpenedUrls = new List<string>();
-        public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         public static void Quit() => Player.Quit();
     }
 
@@ -82,18 +81,16 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        static readonly HashSet<int> s_mouse = new HashSet<int>();
         public static bool multiTouchEnabled = true;
         public static Vector3 mousePosition;
         public static int touchCount;
         public static void Press(KeyCode key) => s_down.Add(key);
-        public static void PressMouse(int button, Vector2 position) { s_mouse.Add(button); mousePosition = position; }
-        internal static void Clear() { s_down.Clear(); s_mouse.Clear(); touchCount = 0; }
+        internal static void Clear() { s_down.Clear(); touchCount = 0; }
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_down.Contains(key);
         public static bool GetKey(KeyCode key) => s_down.Contains(key);
         // The mouse buttons are also the keys Mouse0.. (as in Unity), so `key Mouse1` presses the right button.
-        public static bool GetMouseButton(int button) => s_mouse.Contains(button) || s_down.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => s_down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetMouseButton(button);
         public static bool GetMouseButtonUp(int button) => GetMouseButton(button);
         public static Touch GetTouch(int index) => new Touch { fingerId = index, position = mousePosition };
@@ -166,17 +163,17 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>The Resources folder: $SANGUO_RESOURCES, else the nearest "Resources" folder above the program.</summary>
-        public static string Root
+        public static string Root => s_root ?? (s_root = FindRoot());
+        static string s_root;
+
+        static string FindRoot()
         {
-            get
-            {
-                string r = Environment.GetEnvironmentVariable("SANGUO_RESOURCES");
-                if (!string.IsNullOrEmpty(r)) return r;
-                foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-                    for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
-                        if (Directory.Exists(Path.Combine(d.FullName, "Resources"))) return Path.Combine(d.FullName, "Resources");
-                return "Resources";
-            }
+            string r = Environment.GetEnvironmentVariable("SANGUO_RESOURCES");
+            if (!string.IsNullOrEmpty(r)) return r;
+            foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+                    if (Directory.Exists(Path.Combine(d.FullName, "Resources"))) return Path.Combine(d.FullName, "Resources");
+            return "Resources";
         }
 
         public static Object Load(string path)
@@ -252,13 +249,12 @@ namespace UnityEngine
         public float volume = 1f, pitch = 1f;
         public bool loop, mute, playOnAwake;
         public bool isPlaying { get; private set; }
-        public AudioClip lastOneShot;
         public void Play() { isPlaying = clip != null; }
         public void PlayDelayed(float delay) => Play();
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { lastOneShot = c; }
-        public void PlayOneShot(AudioClip c, float volumeScale) { lastOneShot = c; }
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
     public class Animator : Behaviour
