@@ -2165,6 +2165,10 @@ public class l2_battle_logic : MonoBehaviour
 				list.Add(rangearmy);
 			}
 		}
+		if (includeMyself && !list.Contains(l2army_source))
+		{
+			list.Add(l2army_source);
+		}
 		// The result is a new list and never null. Callers that check for null see an empty list
 		// instead.
 		return list;

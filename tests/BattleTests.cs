@@ -215,8 +215,9 @@ public class BattleTests : HostTest
     public void EveryStrategyOfTheArmyMenu()
     {
         // 劉備 (wise, seasoned) casts every strategy in turn, made ready again after each; 關羽
-        // stands by him, 張飛 stays back so the turn stays the player's. 顏良 in the forest, 文醜
-        // on the mountain beside him, 張郃 on the river; none of them with a skill.
+        // stands by him (away while he cheers alone), 張飛 stays back so the turn stays the
+        // player's. 顏良 in the forest, 文醜 on the mountain beside him, 張郃 on the river; none of
+        // them with a skill.
         Battle(2, 5, new[] { 3, 4, 5 }, new[] { 17, 18, 19 });
         Place(3);
         foreach (int e in new[] { 17, 18, 19 }) { DataHero h = Army(e).m_dataarmy.m_hero; h.m_skill_valid = 0; h.Zhi_base = 1; h.m_exp = 0; Army(e).Shibing = 30000; }
@@ -238,14 +239,14 @@ public class BattleTests : HostTest
             (SKILL.NEIHONG, "內訌", () => Army(17).Hunluan = false, () => Target(8, 14), () => hit(18)),
             (SKILL.QIYU, "祈雨", null, Ok, () => Datacenter.Instance.m_battle.m_weather >= WEATHER.RAIN),
             (SKILL.TIANBIAN, "天變", null, () => { Ok(); Menu("晴"); }, () => Datacenter.Instance.m_battle.m_weather == WEATHER.FINE),
-            (SKILL.GUWU, "鼓舞", () => Army(4).Shiqi = 50, Ok, () => Army(4).Shiqi == 65),
+            (SKILL.GUWU, "鼓舞", () => { Put(4, 6, 12); Army(3).Shiqi = 50; }, Ok, () => Army(3).Shiqi == 65),
             (SKILL.JILI, "激勵", () => Army(5).Shiqi = 50, Ok, () => Army(5).Shiqi == 70),
             (SKILL.LUOSHI, "落石", () => { Put(3, 8, 10); Put(19, 8, 11); }, () => Target(8, 11), () => hit(19)),
             (SKILL.LUOSHA, "落沙", () => { Put(3, 7, 14); Put(19, 11, 5); }, Ok, () => hit(18)),
             (SKILL.SHUIJI, "水計", () => Put(3, 11, 6), Ok, () => hit(19)),
             (SKILL.YAOSHU, "妖術", () => Put(3, 7, 14), Ok, () => hit(17) && hit(18)),
             (SKILL.HUANSHU, "幻術", () => Army(18).Hunluan = false, Ok, () => Army(18).Hunluan && hit(18)),
-            (SKILL.ZHILIAO, "治療", () => Army(4).Shangbing = 500, Ok, () => Army(4).Shangbing == 0),
+            (SKILL.ZHILIAO, "治療", () => { Put(4, 6, 14); Army(4).Shangbing = 500; }, Ok, () => Army(4).Shangbing == 0),
             (SKILL.XIANSHU, "仙術", () => Army(5).Shangbing = 500, Ok, () => Army(5).Shangbing == 0),
             (SKILL.SUGONG, "速攻", null, Ok, () => Army(3).Sugong && !Army(3).Acted),
             (SKILL.LUANSHE, "亂射", () => Army(3).Sugong = false, Ok, () => hit(17)),
