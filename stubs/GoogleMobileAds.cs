@@ -35,11 +35,7 @@ namespace GoogleMobileAds.Api
     {
         public InterstitialAd(string adUnitId)
         {
-            AdUnitId = adUnitId;
         }
-
-        /// <summary>The id given to the constructor.</summary>
-        public string AdUnitId { get; private set; }
 
         // Never raised: handlers are accepted and dropped.
         public event EventHandler<EventArgs> AdLoaded { add { } remove { } }

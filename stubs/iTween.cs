@@ -7,8 +7,8 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum EaseType { linear, easeInQuad, easeOutQuad, easeInOutQuad, easeOutBack, easeInBack, spring, punch }
-    public enum LoopType { none, loop, pingPong }
+    public enum EaseType { linear, easeOutBack }
+    public enum LoopType { none, loop }
 
     enum Kind { Move, Scale, Value, Audio }
     Kind m_kind;
@@ -100,10 +100,9 @@ public class iTween : MonoBehaviour
         if (m_delay > 0) { m_delay -= Time.deltaTime; return; }
         m_elapsed += Time.deltaTime;
         float p = m_time <= 0 ? 1f : Mathf.Clamp01(m_elapsed / m_time);
-        if (m_loop == LoopType.pingPong && ((int)(m_elapsed / Math.Max(m_time, 1e-4f))) % 2 == 1) p = 1f - p;
         Apply(p);
         if (m_elapsed < m_time) return;
-        if (m_loop != LoopType.none) { if (m_loop == LoopType.loop) m_elapsed = 0; return; }
+        if (m_loop == LoopType.loop) { m_elapsed = 0; return; }
         Destroy(this);
         m_ready = false;
         Message("oncomplete", null);

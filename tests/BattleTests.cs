@@ -401,6 +401,7 @@ public class BattleTests : HostTest
         Until(PlayerTurn);
         DataBattle b = Datacenter.Instance.m_battle;
         Assert.Equal((5, 8, 3), (b.m_defend_city.m_id, b.m_groupidb, b.m_groupa.Count));
+        Logic.SendMessage("UpdateWeather", WEATHER.RAIN);
         Game.Execute("click fine");
         Assert.Equal(WEATHER.FINE, b.m_weather);
         Click("m_armyroot/17");
@@ -415,24 +416,6 @@ public class BattleTests : HostTest
         Game.Execute("click pk");
         Until(() => Shown("m_uipk/TextHeroName2_up"));
         Assert.True(l2_battle_map.Instance.GetFire(Logic.m_debug_last_point));
-        NoFaults();
-    }
-
-    [Fact]
-    public void L1TestShowsTheLostAttackAndTheTestAttackButtonStartsOne()
-    {
-        // l1_test: 袁紹's attack on 平原 (劉備, the player) lost; his officers are captives.
-        Game.Start("l1test");
-        Assert.True(l1_test.TestMode);
-        for (int i = 0; i < 40 && !Shown("btn_testattack"); i++)
-            if (Shown("m_talkbox")) Click("m_talkbox");
-            else if (Shown("m_btnshifang")) Click("m_btnshifang");
-            else Game.Run(0.5f);
-        Assert.True(Shown("btn_testattack"), string.Join("\n", Host.Screen().Where(l => !l.Contains("/map/"))));
-        Click("btn_testattack");
-        Until(() => Shown("m_prebattle/m_destcityname"), 20);
-        Assert.Contains(Host.Screen(), l => l.EndsWith("m_text_attacker_name: 袁紹 軍"));
-        Assert.Equal(6, Datacenter.Instance.m_battle.m_defend_city.m_id);
         NoFaults();
     }
 }

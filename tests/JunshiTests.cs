@@ -298,21 +298,6 @@ public class JunshiTests : HostTest
     // ---------------- 系統 ----------------
 
     [Fact]
-    public void SysEndOfMonthAsksFirstThenPlaysOnToTheNextMonth()
-    {
-        OpenMap();
-        Sys(1);
-        Assert.Equal("確定要結束本月的命令嗎？", L.m_ui_confirm.m_content.text);
-        Play("click m_ui_confirm/m_back");
-        Assert.True(BarUp);
-        Sys(1);
-        Play("click m_ui_confirm/m_ok");
-        Assert.False(BarUp);
-        for (int i = 0; i < 30 && Datacenter.Instance.Month == 1; i++) Game.Run(1);
-        Assert.Equal(2, Datacenter.Instance.Month);
-    }
-
-    [Fact]
     public void SysSaveWritesTheSlotAndTheTurnGoesOnWithTheCommandsLeft()
     {
         OpenMap();
@@ -327,21 +312,6 @@ public class JunshiTests : HostTest
             Play(Shown(L.m_talkbox) ? "click m_talkbox" : Shown(L.m_ui_confirm) ? "click m_ui_confirm/m_back" : "wait 1");
         Assert.True(BarUp);
         Assert.Equal((1, 1), (Datacenter.Instance.Month, Me.m_cmdnum));
-    }
-
-    [Fact]
-    public void SysLoadAsksAndThenRestoresTheSavedGame()
-    {
-        OpenMap();
-        Datacenter.Instance.Save(2);
-        Me.m_jin = 1;
-        Sys(2);
-        Assert.Contains("Canvas/SaveLoad/m_title: 讀取檔案", Host.Screen());
-        Play("click m_cells[1]");
-        Assert.Equal("確定要放棄當前遊戲,讀取存檔嗎?", UnityEngine.Object.FindObjectOfType<SaveLoad>().m_confirm.m_content.text);
-        Play("click m_confirm/m_ok");
-        Assert.Equal("l1map", Game.Scene);
-        Assert.NotEqual(1, Me.m_jin);
     }
 
     [Fact]

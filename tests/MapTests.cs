@@ -8,38 +8,15 @@ using Xunit;
 /// battle and a faction that dies with its ruler.</summary>
 public class MapTests : HostTest
 {
-    /// <summary>Boots, loads scenario 2 with group 2 (劉備, city 6) as the player, lets the setup
-    /// change the data and opens the map as storycfg's OK does. The player's officers are made
-    /// strong enough that no AI attacks them within a year (L1_AI.cs:861-871).</summary>
-    void OpenMap(Action setup = null)
+    /// <summary>Group 2 (劉備, city 6) plays; its officers are made strong enough that no AI
+    /// attacks them within a year (L1_AI.cs:861-871).</summary>
+    void OpenStrongMap(Action setup = null) => OpenMap(setup: () =>
     {
-        Game.Start();
-        Datacenter.Instance.Retrieve("2", true);
-        foreach (DataGroup g in Datacenter.Instance.Groups) g.m_isplayer = g.m_id == 2;
         foreach (DataHero h in Datacenter.Instance.GetDataGroup(2).GetDataHeros()) h.m_shibing = 30000;
         setup?.Invoke();
-        l1_logic.m_interrupt = L1_INTERRUPT.NONE;
-        Player.LoadScene("l1map");
-        Game.Run(2);
-    }
+    });
 
     static bool Shown(Component c) => c.gameObject.activeInHierarchy;
-
-    /// <summary>Plays on as a player would until the command bar is up: answers the advisor's
-    /// words and offers, messages and the captive dialog.</summary>
-    void ToCommandBar()
-    {
-        l1_logic l = l1_logic.Instance;
-        for (int i = 0; i < 300 && !l.m_ui_l1_cmd.activeSelf; i++)
-        {
-            if (Shown(l.m_ui_confirm)) Game.Execute("click m_ui_confirm/m_back");
-            else if (Shown(l.m_ui_msgbox)) Game.Execute("click m_ui_msgbox");
-            else if (Shown(l.m_proczhanfu)) Game.Execute("click m_btnshifang");
-            else if (Shown(l.m_talkbox)) Game.Execute("click m_talkbox");
-            else Game.Run(1);
-        }
-        Assert.True(l.m_ui_l1_cmd.activeSelf, "no command bar: " + string.Join("\n", Host.Screen().Where(s => !s.Contains("/map/"))));
-    }
 
     void EndMonth()
     {
@@ -47,15 +24,20 @@ public class MapTests : HostTest
         Game.Execute("click m_dynmenu/1");
         Assert.Equal("確定要結束本月的命令嗎？", l1_logic.Instance.m_ui_confirm.m_content.text);
         Game.Execute("click m_ui_confirm/m_ok");
+        Assert.False(l1_logic.Instance.m_ui_l1_cmd.activeSelf);
     }
 
     [Fact]
     public void TenMonthsPassWithEndOfMonthAndTheMapShowsCities()
     {
-        OpenMap();
+        OpenStrongMap();
         l1_logic l = l1_logic.Instance;
         var ai = Datacenter.Instance.Groups.Where(g => !g.m_isplayer).ToDictionary(g => g.m_id, g => (g.m_jin, g.m_liang, g.GetCities().Count));
-        ToCommandBar();
+        // 本月結束 asks first; turned down, the turn stays the player's.
+        Game.Execute("click btn_sys");
+        Game.Execute("click m_dynmenu/1");
+        Game.Execute("click m_ui_confirm/m_back");
+        Assert.True(l.m_ui_l1_cmd.activeSelf);
 
         Game.Execute("click map/6");
         Assert.Equal("平原", l.m_l1_cityinfo.m_cityname.text);
@@ -81,8 +63,7 @@ public class MapTests : HostTest
     [Fact]
     public void WhenOneGroupIsLeftItWinsAndTheGameGoesBackToTheTitle()
     {
-        OpenMap();
-        ToCommandBar();
+        OpenStrongMap();
         l1_logic.Instance.Test_AllGroupDead();
         Game.Run(70);
         Assert.Single(Datacenter.Instance.Groups);
@@ -100,28 +81,21 @@ public class MapTests : HostTest
     }
 
     [Fact]
-    public void AfterAnAiBattleTheAiTurnEndsAndThePlayerGetsTheTurn()
-    {
-        // The debug scene stages an AI attack from city 5 on the player's city 6 that failed
-        // (l1_test.TestAIAttackFail): the map opens with no AI faction left in the turn's queue.
-        Game.Start("l1test");
-        ToCommandBar();
-        Assert.Equal(L1_INTERRUPT.NONE, l1_logic.m_interrupt);
-        Assert.Equal(2, Datacenter.Instance.PlayerGroup);
-        Assert.Equal(2, Datacenter.Instance.GetDataCity(6).m_groupid);
-    }
-
-    [Fact]
     public void AnAiAttackOnThePlayerAsksForDefendersAndOpensTheBattle()
     {
-        // The debug scene's test-attack button sends 袁紹's city 5 against the player's city 6
-        // through the AI's own attack (L1_AI.cs:946, 1062).
+        // The debug scene stages an AI attack from 袁紹's city 5 on the player's city 6 that failed
+        // (l1_test.TestAIAttackFail): the map opens with no AI faction left in the turn's queue.
+        // Its test-attack button then sends city 5 against city 6 through the AI's own attack
+        // (L1_AI.cs:946, 1062).
         Game.Start("l1test");
+        Assert.True(l1_test.TestMode);
         ToCommandBar();
+        Assert.Equal(L1_INTERRUPT.NONE, l1_logic.m_interrupt);
+        Assert.Equal((2, 2), (Datacenter.Instance.PlayerGroup, Datacenter.Instance.GetDataCity(6).m_groupid));
         Game.Execute("click btn_testattack");
         l1_logic l = l1_logic.Instance;
         for (int i = 0; i < 30 && !Shown(l.m_prebattle); i++) Game.Run(1);
-        Assert.Equal("平原 之战", l.m_prebattle.m_destcityname.text);
+        Assert.Equal(("平原 之战", "袁紹 軍"), (l.m_prebattle.m_destcityname.text, l.m_prebattle.m_text_attacker_name.text));
         Assert.False(l.m_prebattle.m_btnback.gameObject.activeSelf);
         Game.Execute("click m_prebattle/m_selecthero");
         Game.Execute("click m_uilistv2/m_grid/m_ui_cells[0]");
@@ -132,13 +106,14 @@ public class MapTests : HostTest
         Assert.Equal(L1_INTERRUPT.BATTLE_AI, l1_logic.m_interrupt);
         Assert.Equal(BATTLETYPE.DEFEND, Datacenter.Instance.m_battle.m_battletype);
         Assert.Equal(2, Datacenter.Instance.m_battle.m_groupidb);
+        Assert.DoesNotContain(Player.Errors, e => e.Contains("Exception"));
     }
 
     [Fact]
     public void ARulerDyingWithNoSuccessorEndsTheGroupAndFreesItsAdvisor()
     {
         // 劉繇 (group 3, city 33) is left with only his advisor 許劭 and is past his lifespan.
-        OpenMap(() =>
+        OpenStrongMap(() =>
         {
             foreach (int id in new[] { 27, 29, 42 }) Datacenter.Instance.HeroDead(Datacenter.Instance.GetDataHero(id));
             Datacenter.Instance.GetDataHero(2).m_birth = 100;

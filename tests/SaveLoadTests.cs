@@ -73,8 +73,8 @@ public class SaveLoadTests : HostTest
     [Fact]
     public void FromTheMapAFilledSlotAsksFirstAndAnEmptyOneDoesNothing()
     {
-        Game.Start();
-        Datacenter d = NewGame();
+        OpenMap();
+        Datacenter d = Datacenter.Instance;
         OpenFromMap(save: true);
         Game.Execute("click m_cells[0]");
         OpenFromMap(save: true);
@@ -82,9 +82,15 @@ public class SaveLoadTests : HostTest
         Assert.Contains("Canvas/SaveLoad/m_confirm/m_content: 確定要覆蓋當前存檔嗎?", Host.Screen());
         Game.Execute("click m_confirm/m_back");
         Assert.Equal("loadgame", Game.Scene);
+        Game.Execute("click m_btn_back");
+        Assert.Equal("l1map", Game.Scene);
 
+        // The map's 系統 → 讀取 opens the slots to load (l1_cmd.OnBtnLoad).
+        ToCommandBar();
         d.GetDataGroup(2).m_jin = 1;
-        OpenFromMap(save: false);
+        Game.Execute("click btn_sys");
+        Game.Execute("click m_dynmenu/2");
+        Assert.Contains("Canvas/SaveLoad/m_title: 讀取檔案", Host.Screen());
         Game.Execute("click m_cells[2]");
         Assert.Equal("loadgame", Game.Scene);
         Game.Execute("click m_cells[0]");
@@ -93,10 +99,6 @@ public class SaveLoadTests : HostTest
         Game.Execute("click m_confirm/m_ok");
         Assert.Equal("l1map", Game.Scene);
         Assert.NotEqual(1, d.GetDataGroup(2).m_jin);
-
-        OpenFromMap(save: false);
-        Game.Execute("click m_btn_back");
-        Assert.Equal("l1map", Game.Scene);
     }
 
     [Fact]

@@ -15,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] readonly int m_id = s_nextId++;
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
-        public int GetInstanceID() => m_id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_destroyed;
@@ -86,7 +85,6 @@ namespace UnityEngine
         public Transform transform => m_transform;
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeSelf && (m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy);
-        public bool isStatic;
 
         public void SetActive(bool value)
         {
@@ -190,7 +188,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_awoken, m_started, m_onEnabled, m_startQueued;
         [NonSerialized] internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
         [NonSerialized] internal readonly List<Player.Invocation> m_invokes = new List<Player.Invocation>();
-        public bool useGUILayout = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
@@ -212,7 +209,6 @@ namespace UnityEngine
         public bool IsInvoking() => m_invokes.Count > 0;
         public bool IsInvoking(string methodName) => m_invokes.Any(i => i.method == methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -257,11 +253,6 @@ namespace UnityEngine
             if (gameObject != null && was != gameObject.activeInHierarchy) Player.ActiveChanged(gameObject, !was);
         }
         public void SetAsFirstSibling() { if (m_parent != null) { m_parent.m_children.Remove(this); m_parent.m_children.Insert(0, this); } }
-        public void SetAsLastSibling() { if (m_parent != null) { m_parent.m_children.Remove(this); m_parent.m_children.Add(this); } }
-        public void SetSiblingIndex(int i) { if (m_parent != null) { m_parent.m_children.Remove(this); m_parent.m_children.Insert(Math.Min(Math.Max(i, 0), m_parent.m_children.Count), this); } }
-        public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-        public void DetachChildren() { foreach (Transform c in m_children.ToArray()) c.SetParent(null); }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
         /// <summary>A child by name, or by a path of names ("a/b"), active or not.</summary>
         public Transform Find(string n)
@@ -274,21 +265,15 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin, offsetMax;
         public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-        public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-        public enum Axis { Horizontal, Vertical }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) { if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size; }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
@@ -303,8 +288,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }

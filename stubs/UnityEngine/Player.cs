@@ -45,7 +45,6 @@ namespace UnityEngine
         }
 
         public static IEnumerable<GameObject> Roots => s_objects.Where(o => o.m_transform.m_parent == null).ToList();
-        public static int FrameCount => s_frame;
 
         // ---- scenes and prefabs ----
         public static void LoadScene(string name) { s_pendingScene = name; }

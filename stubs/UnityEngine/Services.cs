@@ -11,8 +11,8 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Mouse0 = 323, Mouse1, Mouse2 }
+    public enum RuntimePlatform { OSXEditor = 0, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16 }
+    public enum KeyCode { Escape = 27, F = 102, G = 103, Mouse0 = 323, Mouse1 }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string message) : base(message) { } }
 
@@ -29,15 +29,12 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static RuntimePlatform platform => Player.Platform;
         /// <summary>The bundle version of the player settings.</summary>
         public static string version = "1.2.0";
         public static int targetFrameRate;
         public static bool runInBackground;
         public static bool isEditor => platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.LinuxEditor;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         /// <summary>Whether the player is an unaltered build: this stand-in is not one.</summary>
         public static bool genuine => false;
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
@@ -66,16 +63,9 @@ namespace UnityEngine
     {
         public static float time => Player.s_time;
         public static float deltaTime => Player.FrameTime * timeScale;
-        public static float unscaledDeltaTime => Player.FrameTime;
-        public static float fixedDeltaTime => Player.FrameTime;
-        public static float realtimeSinceStartup => Player.s_time;
-        public static float timeSinceLevelLoad => Player.s_time;
-        public static int frameCount => Player.s_frame;
         public static float timeScale = 1f;
     }
 
-    public struct Touch { public int fingerId; public Vector2 position; public TouchPhase phase; }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     /// <summary>The keys, buttons and touches the host delivers, for one frame.</summary>
     public static class Input
@@ -91,9 +81,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_down.Contains(key);
         // The mouse buttons are also the keys Mouse0.. (as in Unity), so `key Mouse1` presses the right button.
         public static bool GetMouseButton(int button) => s_down.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetMouseButton(button);
-        public static bool GetMouseButtonUp(int button) => GetMouseButton(button);
-        public static Touch GetTouch(int index) => new Touch { fingerId = index, position = mousePosition };
     }
 
     public struct Resolution { public int width, height, refreshRate; }
@@ -101,7 +88,6 @@ namespace UnityEngine
     {
         public static int width = 1280, height = 720;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static int sleepTimeout;
     }
 
     /// <summary>Preferences kept in a file, prefs.txt, in the persistent data folder.</summary>
@@ -134,9 +120,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key, 'i'), out int v) ? v : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => float.TryParse(Get(key, 'f'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public class TextAsset : Object
@@ -190,7 +173,6 @@ namespace UnityEngine
             if (typeof(T) == typeof(Sprite) && o is Texture2D tex) return Sprite.Create(tex, new Rect(0, 0, 1, 1), Vector2.zero) as T;
             return o as T;
         }
-        public static void UnloadUnusedAssets() { }
     }
 
     /// <summary>A web request done with HttpClient in the background; isDone when it has ended.</summary>
@@ -230,7 +212,6 @@ namespace UnityEngine
         readonly List<Tuple<string, string, byte[], string>> m_fields = new List<Tuple<string, string, byte[], string>>();
         public void AddField(string fieldName, string value) => m_fields.Add(Tuple.Create(fieldName, value, (byte[])null, (string)null));
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = "file.dat", string mimeType = "application/octet-stream") => m_fields.Add(Tuple.Create(fieldName, (string)null, contents, fileName));
         internal HttpContent Content()
         {
             var c = new MultipartFormDataContent();
@@ -247,12 +228,11 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake;
+        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void PlayDelayed(float delay) => Play();
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
@@ -263,24 +243,18 @@ namespace UnityEngine
         public float speed = 1f;
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { currentState = stateName; }
         public void StopPlayback() { }
-        public void SetTrigger(string name) { currentState = name; }
-        public void SetBool(string name, bool value) { }
     }
 
     public class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectOfType<Camera>();
         public Vector3 WorldToScreenPoint(Vector3 position) => position;
-        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode;
         public float scaleFactor = 1f;
-        public int sortingOrder;
     }
 
     public static class RectTransformUtility
@@ -291,7 +265,6 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(screenPoint);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => rect.rect.Contains(rect.InverseTransformPoint(screenPoint));
     }
 
     /// <summary>Immediate-mode GUI: what each OnGUI draws is kept for the screen; a button is clicked by its label.</summary>
@@ -331,22 +304,17 @@ namespace UnityEngine
         public static void EndVertical() { }
     }
 
-    /// <summary>The phone's Java side: calls do nothing and return defaults; calls are recorded.</summary>
-    public class AndroidJavaObject : IDisposable
+    /// <summary>The phone's Java side: calls do nothing and return defaults.</summary>
+    public class AndroidJavaObject
     {
-        public static readonly List<string> Calls = new List<string>();
-        protected readonly string m_class;
-        public AndroidJavaObject(string className, params object[] args) { m_class = className; Calls.Add("new " + className); }
-        public void Call(string method, params object[] args) => Calls.Add(m_class + "." + method);
-        public T Call<T>(string method, params object[] args) { Calls.Add(m_class + "." + method); return Default<T>(method); }
-        public void CallStatic(string method, params object[] args) => Calls.Add(m_class + "." + method);
-        public T CallStatic<T>(string method, params object[] args) { Calls.Add(m_class + "." + method); return Default<T>(method); }
+        public AndroidJavaObject(string className, params object[] args) { }
+        public void Call(string method, params object[] args) { }
+        public T Call<T>(string method, params object[] args) => Default<T>(method);
+        public void CallStatic(string method, params object[] args) { }
+        public T CallStatic<T>(string method, params object[] args) => Default<T>(method);
         public T Get<T>(string field) => Default<T>(field);
         public T GetStatic<T>(string field) => Default<T>(field);
-        public void Set<T>(string field, T value) { }
-        public void SetStatic<T>(string field, T value) { }
         static T Default<T>(string name) => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(name) : default(T);
-        public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {

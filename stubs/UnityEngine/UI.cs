@@ -24,10 +24,8 @@ namespace UnityEngine.Events
 
         /// <summary>A listener the scene wires: a method of a target, with a fixed argument if given.</summary>
         public void AddPersistentListener(object target, string method, params object[] args) => m_persistent.Add(new Call { target = target, method = method, args = args.Length > 0 ? args : null });
-        public int GetPersistentEventCount() => m_persistent.Count;
         public bool HasPersistentListener(object target, string method) => m_persistent.Any(p => p.target == target && p.method == method);
         public void RemoveAllListeners() => m_runtime.Clear();
-        public int ListenerCount => m_runtime.Count + m_persistent.Count;
 
         internal UnityEventBase CloneFor(Func<object, object> map)
         {
@@ -70,16 +68,12 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
+    public enum EventTriggerType { PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5 }
 
-    public class BaseEventData { public GameObject selectedObject; }
+    public class BaseEventData { }
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
-        public GameObject pointerPress;
-        public int clickCount = 1;
-        public enum InputButton { Left, Right, Middle }
-        public InputButton button;
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -97,14 +91,11 @@ namespace UnityEngine.EventSystems
             public TriggerEvent callback = new TriggerEvent();
         }
         public List<Entry> triggers = new List<Entry>();
-        public List<Entry> delegates { get { return triggers; } set { triggers = value; } }
 
         void Execute(EventTriggerType id, BaseEventData data)
         {
             foreach (Entry e in triggers.ToList()) if (e.eventID == id) e.callback.Invoke(data);
         }
-        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
         public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
         public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
@@ -116,7 +107,7 @@ namespace UnityEngine.EventSystems
         /// <summary>Presses an object as a pointer would: down, up and click on its EventTriggers, then its Button or Toggle.</summary>
         public static void Press(GameObject target)
         {
-            var data = new PointerEventData { pointerPress = target, position = Input.mousePosition };
+            var data = new PointerEventData { position = Input.mousePosition };
             foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerDown(data);
             foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerUp(data);
             foreach (EventTrigger t in target.GetComponents<EventTrigger>()) t.OnPointerClick(data);
@@ -136,9 +127,7 @@ namespace UnityEngine.UI
     {
         Color m_color = Color.white;
         public Color GetColor() => m_color;
-        public void SetColor(Color c) { m_color = c; }
         public void SetAlpha(float a) { m_color.a = a; }
-        public float GetAlpha() => m_color.a;
     }
 
     public abstract class Graphic : UIBehaviour
@@ -146,42 +135,26 @@ namespace UnityEngine.UI
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public float alpha => color.a;
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
-        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { canvasRenderer.SetColor(targetColor); }
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => raycastTarget;
     }
-    public class Material : Object { }
-    public abstract class MaskableGraphic : Graphic { public bool maskable = true; }
-    public class Font : Object { }
+    public abstract class MaskableGraphic : Graphic { }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class Text : MaskableGraphic
     {
         string m_text = "";
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
         public int fontSize = 14;
-        public Font font;
-        public TextAnchor alignment;
-        public bool supportRichText = true;
         public float preferredWidth => m_text.Length * fontSize;
         public float preferredHeight => fontSize * (1 + m_text.Count(c => c == '\n'));
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
-        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
-        public Type type;
         public float fillAmount = 1f;
-        public bool preserveAspect;
-        public void SetNativeSize() { }
         public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera) => true;
     }
 
@@ -237,8 +210,6 @@ namespace UnityEngine.UI
     {
         public bool allowSwitchOff;
         internal IEnumerable<Toggle> Toggles => FindObjectsOfType<Toggle>().Where(t => t.group == this);
-        public bool AnyTogglesOn() => Toggles.Any(t => t.isOn);
-        public void SetAllTogglesOff() { foreach (Toggle t in Toggles) t.isOn = false; }
     }
 
     public class Slider : Selectable
@@ -247,7 +218,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue = 0f, maxValue = 1f;
         public bool wholeNumbers;
-        public RectTransform fillRect, handleRect;
         float m_value;
         public float value
         {
@@ -261,7 +231,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public float normalizedValue { get { return maxValue == minValue ? 0 : (m_value - minValue) / (maxValue - minValue); } set { this.value = minValue + value * (maxValue - minValue); } }
     }
 
     public class Scrollbar : Selectable
@@ -303,7 +272,6 @@ namespace UnityEngine.UI
         }
         public void AddOptions(List<OptionData> o) { options.AddRange(o); RefreshShownValue(); }
         public void AddOptions(List<string> o) { options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_value = 0; RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText != null) captionText.text = options.Count > m_value ? options[m_value].text : ""; }
     }
 
@@ -311,14 +279,10 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public ContentType contentType;
         public int characterLimit;
-        public bool readOnly;
         public Text textComponent;
-        public Graphic placeholder;
         string m_text = "";
         public string text
         {
@@ -333,8 +297,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public bool isFocused => false;
-        public void ActivateInputField() { }
         /// <summary>The player types a text and ends the edit.</summary>
         public void Type(string value) { text = value; onEndEdit.Invoke(m_text); }
     }
@@ -343,56 +305,38 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
-        public Scrollbar horizontalScrollbar, verticalScrollbar;
-        public Vector2 velocity;
+        public RectTransform content;
+        public bool horizontal = true, vertical = true;
+        public Scrollbar horizontalScrollbar;
         Vector2 m_pos;
         public Vector2 normalizedPosition { get { return m_pos; } set { m_pos = value; onValueChanged.Invoke(value); } }
-        public float horizontalNormalizedPosition { get { return m_pos.x; } set { normalizedPosition = new Vector2(value, m_pos.y); } }
         public float verticalNormalizedPosition { get { return m_pos.y; } set { normalizedPosition = new Vector2(m_pos.x, value); } }
-        public void StopMovement() { velocity = Vector2.zero; }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }
 
-    public class RectOffset { public int left, right, top, bottom; }
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding = new RectOffset();
-        public TextAnchor childAlignment;
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Vector2 cellSize = new Vector2(100, 100);
         public Vector2 spacing;
-        public Constraint constraint;
         public int constraintCount = 2;
     }
-    public class HorizontalLayoutGroup : LayoutGroup { public float spacing; }
-    public class VerticalLayoutGroup : LayoutGroup { public float spacing; }
-    public class ContentSizeFitter : UIBehaviour { }
-    public class LayoutElement : UIBehaviour { public float preferredWidth, preferredHeight, minWidth, minHeight; }
 
-    public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
         public Vector2 referenceResolution = new Vector2(1280, 720);
         public float matchWidthOrHeight;
-        public ScreenMatchMode screenMatchMode;
     }
-    public class Mask : UIBehaviour { }
 
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
         public Color32 color;
-        public Vector2 uv0;
     }
 
     /// <summary>A mesh as a list of vertices and triangles.</summary>
@@ -400,17 +344,12 @@ namespace UnityEngine.UI
     {
         readonly List<UIVertex> m_vertices = new List<UIVertex>();
         readonly List<int> m_indices = new List<int>();
-        public int currentVertCount => m_vertices.Count;
         public void Clear() { m_vertices.Clear(); m_indices.Clear(); }
-        public void AddVert(UIVertex v) => m_vertices.Add(v);
-        public void AddTriangle(int a, int b, int c) { m_indices.Add(a); m_indices.Add(b); m_indices.Add(c); }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(m_indices.Select(i => m_vertices[i])); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
             foreach (UIVertex v in verts) { m_indices.Add(m_vertices.Count); m_vertices.Add(v); }
         }
-        public void PopulateUIVertex(ref UIVertex v, int i) { v = m_vertices[i]; }
-        public void SetUIVertex(UIVertex v, int i) { m_vertices[i] = v; }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour
@@ -420,9 +359,7 @@ namespace UnityEngine.UI
     }
     public class Shadow : BaseMeshEffect
     {
-        public Color effectColor = new Color(0, 0, 0, 0.5f);
         public Vector2 effectDistance = new Vector2(1, -1);
-        public bool useGraphicAlpha = true;
         public override void ModifyMesh(VertexHelper vh) { }
     }
     public class Outline : Shadow { }

@@ -73,7 +73,6 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public static Quaternion identity => new Quaternion(0, 0, 0, 1);
         public Vector3 eulerAngles { get; set; }
         public static Quaternion Euler(float x, float y, float z) => new Quaternion(0, 0, 0, 1) { eulerAngles = new Vector3(x, y, z) };
         public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
@@ -86,11 +85,9 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
         public static Color red => new Color(1, 0, 0, 1);
-        public static Color green => new Color(0, 1, 0, 1);
         public static Color blue => new Color(0, 0, 1, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f, 1);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-        public static Color grey => gray;
         public static Color clear => new Color(0, 0, 0, 0);
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -128,7 +125,6 @@ namespace UnityEngine
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2, y + height / 2);
         public Vector2 position => new Vector2(x, y);
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public override string ToString() => string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
@@ -137,7 +133,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float Epsilon = float.Epsilon;
         public static float Clamp(float v, float min, float max) => v < min ? min : (v > max ? max : v);
         public static int Clamp(int v, int min, int max) => v < min ? min : (v > max ? max : v);
@@ -159,11 +154,7 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
     }
