@@ -1,4 +1,5 @@
-// The host's scene table: the multiplayer scenes (multiplayerSimp, multiplayl2).
+// The host's scene table: the multiplayer scenes (multiplayerSimp, multiplayl2) and the older room
+// lobby that no scene change reaches, opened by name (multiplayer).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,5 +50,19 @@ public partial class Host
         // The formation buttons carry the Outline that marks the chosen one (ui_mp_zhenxing.cs:123-138).
         foreach (Button b in l2.m_l2uiformat.GetComponentsInChildren<Button>(true))
             Control(b.gameObject, typeof(Outline));
+    }
+
+    /// <summary>The older room lobby (MultiPlayer, room_cell), opened only by name: its fields bound,
+    /// Refs for the room's map image, the client object as MultiPlaySimp finds or loads it (the
+    /// lobby logs in through it, at the prefab's address), labels on its two own buttons.</summary>
+    void BuildMultiPlayer(Transform canvas)
+    {
+        if (Object.FindObjectOfType<Client>() == null) PerfabManager.Load("perfabs/multi/client");
+        // Opened first, it also holds the sound object that the first scene keeps for the run (the
+        // title, reached by its back button, plays music on it).
+        if (SoundManager.instance == null) Scripts("SoundManager", null, typeof(SoundManager));
+        MultiPlayer mp = Scripts("MultiPlayer", canvas, typeof(Refs), typeof(MultiPlayer)).GetComponent<MultiPlayer>();
+        mp.m_btn_create.GetComponentInChildren<Text>().text = "创建";
+        mp.m_btn_back.GetComponentInChildren<Text>().text = "返回";
     }
 }

@@ -40,6 +40,7 @@ public partial class Host
             case "l2map": BuildL2Map(canvas); break;
             case "multiplayerSimp": BuildMultiplayerSimp(canvas); break;
             case "multiplayl2": BuildMultiplayL2(canvas); break;
+            case "multiplayer": BuildMultiPlayer(canvas); break;
             case "l1test": BuildL1Test(canvas); break;
             case "l2test": BuildL2Test(canvas); break;
             default: Debug.LogError("no scene " + name); break;

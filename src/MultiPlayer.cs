@@ -67,7 +67,7 @@ public class MultiPlayer : MonoBehaviour
         var cells = m_room_root.GetComponentsInChildren<room_cell>();
         for (var i = 0; i < cells.Length; i++)
         {
-            Destroy(cells[i].gameObject);
+            DestroyImmediate(cells[i].gameObject);
         }
     }
 
@@ -206,6 +206,7 @@ public class MultiPlayer : MonoBehaviour
             Client.Instance.DoConnect();
             if (Client.Instance.sfs != null)
             {
+                Client.Instance.OnSfsLogin += OnSfsLogin;
             }
         } else {
             OnLogin();
@@ -243,6 +244,7 @@ public class MultiPlayer : MonoBehaviour
     void OnDisable()
     {
         Client.Instance.OnSfsDispose -= OnDispose;
+        Client.Instance.OnSfsLogin -= OnSfsLogin;
 
         if (Client.Instance.sfs != null)
         {
@@ -252,6 +254,7 @@ public class MultiPlayer : MonoBehaviour
             Client.Instance.sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
         }
     }
+    void OnSfsLogin(int err, string errinfo) { if (err == 0) OnLogin(); }
     void OnLogin()
     {
         Client.Instance.sfs.AddEventListener(SFSEvent.ROOM_ADD, OnRoomAdd);

@@ -16,7 +16,7 @@ public class room_cell : MonoBehaviour {
     Dictionary<string, object> m_roomobj;
     bool m_ismygame;
 
-    void Start()
+    void Awake()
     {
         m_image = GetComponent<Image>();
     }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Sfs2X;
@@ -12,11 +14,13 @@ using Xunit;
 
 /// <summary>The multiplayer lobby and battle against the SmartFox stand-in server, run in the test
 /// process on a free port; the lobby address comes from the web stand-in (FeedbackTests.cs). The
-/// second player is a bare SmartFox client of the test.</summary>
+/// second player is a bare SmartFox client of the test, or the host program in a process of its own
+/// (OtherHost).</summary>
 public class MultiplayerTests : HostTest, IDisposable
 {
     static readonly int Port = StandInServer.Listen(0);
     readonly List<SmartFox> m_rivals = new List<SmartFox>();
+    readonly List<OtherHost> m_others = new List<OtherHost>();
 
     public MultiplayerTests() => Environment.SetEnvironmentVariable("SANGUO_SFS_PORT", Port.ToString());
 
@@ -24,6 +28,7 @@ public class MultiplayerTests : HostTest, IDisposable
     {
         Client.Instance?.sfs?.Disconnect();
         m_rivals.ForEach(r => r.Disconnect());
+        m_others.ForEach(o => o.Dispose());
         base.Dispose();
     }
 
@@ -32,6 +37,14 @@ public class MultiplayerTests : HostTest, IDisposable
     {
         for (var t = DateTime.Now; !done() && DateTime.Now - t < TimeSpan.FromSeconds(20); Thread.Sleep(1)) Game.Run(0.1f);
         Assert.True(done());
+    }
+
+    /// <summary>The host program run by itself with its save folder under this test's, as a second player.</summary>
+    OtherHost Other(params string[] args)
+    {
+        var other = new OtherHost(Path.Combine(Data, "other"), args);
+        m_others.Add(other);
+        return other;
     }
 
     static string Text(string path) => Host.Screen().FirstOrDefault(l => l.Contains(path + ": "))?.Split(": ", 2)[1];
@@ -172,5 +185,94 @@ public class MultiplayerTests : HostTest, IDisposable
         }
         finally { Web.Server.Start(); }
         Until(() => Game.Scene == "startscene");
+    }
+
+    [Fact]
+    public void ARoomMadeInOneLobbyIsJoinedFromASecondHostAndGoesWhenBothQuit()
+    {
+        // Here a returning player named 曹操; the other host a new player, whose first visit makes
+        // its account and goes back to the title, and whose second visit opens the lobby.
+        PlayerPrefs.SetString(Client.KEY_USERNAME, "lobby" + Guid.NewGuid().ToString("N"));
+        PlayerPrefs.SetString(Client.KEY_NICKNAME, "曹操");
+        Game.Start("multiplayer");
+        OtherHost other = Other("--scene", "multiplayer");
+        Until(() => other.Screen().Contains("scene: startscene"));
+        other.Dispose();
+        other = Other("--scene", "multiplayer");
+        Until(() => Text("m_btn_create/Text") == "创建");
+        Game.Execute("click m_btn_create");
+        Until(() => Text("m_room_root/room" + UnityEngine.Object.FindObjectOfType<room_cell>()?.RoomId + "/m_text_status") == "(1/4)等待");
+        Assert.Null(Text("m_btn_create/Text"));
+        string room = UnityEngine.Object.FindObjectOfType<room_cell>().name;
+
+        Until(() => other.Screen().Contains(room + "/m_text_status: (1/4)等待"));
+        other.Do("click " + room);
+        other.Do("click m_btn_btn1");
+        Until(() => Text(room + "/m_text_status") == "(2/4)等待");
+        Game.Execute("click " + room);
+        Assert.Equal(new[] { "曹操", "匿名玩家", "---", "---" }, Enumerable.Range(0, 4).Select(i => Text("m_text_players[" + i + "]")));
+        other.Do("click " + room);
+        Until(() => other.Screen().Contains("m_text_players[0]: 曹操\nCanvas/MultiPlayer/m_text_players[1]: 匿名玩家"));
+
+        // Each quits (退出): the room goes when the last one has, and the create button is back.
+        Assert.Equal("退出", Text("m_btn_btn2/Text"));
+        Game.Execute("click m_btn_btn2");
+        Until(() => other.Screen().Contains(room + "/m_text_status: (1/4)等待"));
+        other.Do("click " + room);
+        other.Do("click m_btn_btn2");
+        Until(() => Text(room + "/m_text_roomname") == null && Text("m_btn_create/Text") == "创建");
+        Game.Execute("click m_btn_back");
+        Assert.Equal("startscene", Game.Scene);
+    }
+}
+
+/// <summary>The host program in a process of its own, with its own save folder and this process's
+/// settings (server port, proxy, data): commands go to its input, its screen is read back.</summary>
+sealed class OtherHost : IDisposable
+{
+    readonly Process m_process;
+    readonly List<string> m_lines = new List<string>();
+
+    public OtherHost(string data, params string[] args)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+        foreach (string a in args) start.ArgumentList.Add(a);
+        start.Environment["SANGUO_DATA"] = data;
+        m_process = Process.Start(start);
+        m_process.OutputDataReceived += (s, e) => { lock (m_lines) if (e.Data != null) m_lines.Add(e.Data); };
+        m_process.ErrorDataReceived += (s, e) => { };
+        m_process.BeginOutputReadLine();
+        m_process.BeginErrorReadLine();
+    }
+
+    public void Do(string command) => m_process.StandardInput.WriteLine(command);
+
+    /// <summary>Plays half a second, then gives the whole screen and the scene line, joined by "\n".</summary>
+    public string Screen()
+    {
+        int from;
+        lock (m_lines) from = m_lines.Count;
+        Do("wait 0.5");
+        Do("show");
+        Do("scene");
+        for (var t = DateTime.Now; DateTime.Now - t < TimeSpan.FromSeconds(10); Thread.Sleep(10))
+            lock (m_lines)
+            {
+                int show = m_lines.IndexOf("> show", from), scene = m_lines.IndexOf("> scene", from);
+                if (show >= 0 && scene > show && m_lines.Count > scene + 1)
+                    return string.Join("\n", m_lines.Skip(show + 1).Take(scene - show - 1).Append(m_lines[scene + 1]));
+            }
+        return "";
+    }
+
+    public void Dispose()
+    {
+        if (!m_process.HasExited)
+        {
+            Do("quit");
+            if (!m_process.WaitForExit(5000)) m_process.Kill();
+        }
+        m_process.WaitForExit();
     }
 }

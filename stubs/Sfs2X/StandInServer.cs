@@ -1201,14 +1201,18 @@ namespace Sfs2X.Util
 
         // ------------------------------------------------------------------ older room-list screen
 
+        /// <summary>
+        /// A waiting room holding the sender; its variables (players, status, map) are set once it is
+        /// in every client's list, so they all hear ROOM_VARIABLES_UPDATE for it.
+        /// </summary>
         private void CreateLobbyRoom(Session s, ISFSObject p)
         {
             int id = m_nextRoomId++;
             LobbyRoom lr = new LobbyRoom { Room = new Room(id, "room" + id, "waiting", true) };
             lr.Players.Add(new Player { Username = s.User.Name, Nickname = s.Account.Nickname });
             m_lobbyRooms[id] = lr;
-            SetRoomVariables(lr.Room, lr.Players, "waiting", 1);
             AddRoom(lr.Room);
+            UpdateLobbyRoom(lr);
             if (p.GetBool("needrsp"))
             {
                 SFSObject rsp = new SFSObject();
@@ -1218,7 +1222,13 @@ namespace Sfs2X.Util
             }
         }
 
-        /// <summary>Errors: 1 no such room, 2 room not waiting or full, 3 already in it.</summary>
+        private void UpdateLobbyRoom(LobbyRoom lr)
+        {
+            SetRoomVariables(lr.Room, lr.Players, "waiting", 1);
+            BroadcastRoomVariablesUpdate(lr.Room, "players", "status", "mapid");
+        }
+
+        /// <summary>Errors: 1 no such room, 2 room full, 3 already in it.</summary>
         private void JoinLobbyRoom(Session s, ISFSObject p)
         {
             int id = p.GetInt("roomid");
@@ -1228,7 +1238,7 @@ namespace Sfs2X.Util
             {
                 err = 1;
             }
-            else if (lr.Room.GroupId != "waiting" || lr.Players.Count >= LOBBY_ROOM_SLOTS)
+            else if (lr.Players.Count >= LOBBY_ROOM_SLOTS)
             {
                 err = 2;
             }
@@ -1239,33 +1249,7 @@ namespace Sfs2X.Util
             else
             {
                 lr.Players.Add(new Player { Username = s.User.Name, Nickname = s.Account.Nickname });
-                bool full = lr.Players.Count >= LOBBY_ROOM_SLOTS;
-                if (full)
-                {
-                    lr.Room.SetGroupId("playing");
-                }
-                SetRoomVariables(lr.Room, lr.Players, full ? "playing" : "waiting", 1);
-                if (full)
-                {
-                    BroadcastRoomVariablesUpdate(lr.Room, "players", "status");
-                }
-                else
-                {
-                    BroadcastRoomVariablesUpdate(lr.Room, "players");
-                }
-                if (full)
-                {
-                    SFSObject note = new SFSObject();
-                    note.PutInt("roomid", id);
-                    foreach (Player pl in lr.Players)
-                    {
-                        Session ps = SessionOf(pl.Username);
-                        if (ps != null)
-                        {
-                            Reply(ps, "notify_room_start", note);
-                        }
-                    }
-                }
+                UpdateLobbyRoom(lr);
             }
             if (p.GetBool("needrsp"))
             {
@@ -1286,14 +1270,13 @@ namespace Sfs2X.Util
             {
                 err = 1;
             }
-            else if (lr.Players.Count == 0)
-            {
-                RemoveRoom(lr.Room);
-            }
             else
             {
-                SetRoomVariables(lr.Room, lr.Players, lr.Room.GroupId, 1);
-                BroadcastRoomVariablesUpdate(lr.Room, "players");
+                UpdateLobbyRoom(lr);
+                if (lr.Players.Count == 0)
+                {
+                    RemoveRoom(lr.Room);
+                }
             }
             if (p.GetBool("needrsp"))
             {
