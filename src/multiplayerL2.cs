@@ -1756,6 +1756,7 @@ public class MultiplayerL2 : MonoBehaviour
     IEnumerator LgGameOver()
     {
         m_l2mpinfo.StopTurnRemain();
+        while (m_curaction != null) yield return 1;
         bool win =  CheckImWin();
         m_l2mpbattlers.Show(win);
         while (!m_l2mpbattlers.Clicked)
@@ -1800,6 +1801,7 @@ public class MultiplayerL2 : MonoBehaviour
             foreach (l2_ui_army army in m_l2armys.Values)
             {
                 army.Gray = false;
+                army.Moved = false;
             }
         }
         // Only the player whose name matches curplayer gets control. Everyone else just watches

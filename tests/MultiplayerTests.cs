@@ -143,18 +143,18 @@ public class MultiplayerTests : HostTest, IDisposable
     {
         var rival = Battle();
         var army = GameObject.Find("m_armyroot").transform.Find("1").GetComponent<l2_ui_army>();
-        Assert.Equal(new GRIDXY(3, 8).Code(), army.GridXY.Code());
+        Assert.Equal(new GRIDXY(8, 8).Code(), army.GridXY.Code());
         Game.Execute("click m_armyroot/1");
         Assert.Equal(new[] { "移动", "阵型", "方向" }, Host.Screen().Where(l => l.Contains("m_l2dynmenu1/") && l.Contains("/Text: ")).Select(l => l.Split(": ")[1]));
         Game.Execute("click m_l2dynmenu1/1");
-        Game.Execute("click l2_ui_grid_indicator(Clone)@136,208");
+        Game.Execute("click l2_ui_grid_indicator(Clone)@256,208");
         Game.Execute("click m_l2dirselect/m_right");
-        Assert.Equal(new GRIDXY(5, 8).Code(), army.GridXY.Code());
+        Assert.Equal(new GRIDXY(10, 8).Code(), army.GridXY.Code());
         Assert.Equal(DIR.RIGHT, army.Dir);
         Assert.True(army.Acted);
         Until(() => Got(rival.sfs, rival.events, "notify.atomaction") != null);
         ISFSArray atoms = Got(rival.sfs, rival.events, "notify.atomaction").GetSFSArray("aaa");
-        Assert.Equal(new GRIDXY(5, 8).Code(), atoms.GetSFSObject(0).GetInt("xy"));
+        Assert.Equal(new GRIDXY(10, 8).Code(), atoms.GetSFSObject(0).GetInt("xy"));
 
         Game.Execute("click m_btn_turnend");
         Game.Execute("click m_uiconfirm/m_ok");
@@ -170,6 +170,35 @@ public class MultiplayerTests : HostTest, IDisposable
         Assert.False(army.Acted);
         Game.Execute("click m_armyroot/1");
         Assert.Contains(Host.Screen(), l => l.EndsWith("m_l2dynmenu1/1/Text: 移动"));
+    }
+
+    [Fact]
+    public void AnAttackLowersTheTargetsSoldiersOnBothHosts()
+    {
+        // The other host, a new player, reaches its lobby on its second visit and asks for a match
+        // after this one: it defends, its armies 3 and 4 at (12,8) and (12,10), 4 cells from 1 and 2.
+        Lobby();
+        OtherHost other = Other();
+        other.Do("click m_touch2start");
+        other.Do("click m_btn_multiplayer");
+        Until(() => other.Screen().EndsWith("scene: startscene"));
+        other.Do("wait 3");
+        other.Do("click m_btn_multiplayer");
+        Until(() => other.Screen().Contains("m_btn_match [button]"));
+        Game.Execute("click m_btn_match");
+        other.Do("click m_btn_match");
+        Until(() => Game.Scene == "multiplayl2" && Host.Field<bool>(UnityEngine.Object.FindObjectOfType<MultiplayerL2>(), "_controlable"));
+
+        // Army 1 moves next to army 3 and attacks it (通常): the target loses half the attacker's
+        // 5000 soldiers, shown in hundreds on the army and in the defenders' total.
+        Game.Execute("click m_armyroot/1");
+        Game.Execute("click m_l2dynmenu1/1");
+        Game.Execute("click l2_ui_grid_indicator(Clone)@280,208");
+        Assert.Equal("通常", Text("m_l2dynmenu1/1/Text"));
+        Game.Execute("click m_l2dynmenu1/1");
+        Game.Execute("click l2_ui_attack_ind(Clone)");
+        Until(() => Text("m_armyroot/3/m_shibing") == "25" && Text("m_text_defender1shibing") == "7500");
+        Until(() => other.Screen() is string s && s.Contains("m_armyroot/3/m_shibing: 25") && s.Contains("m_text_defender1shibing: 7500"));
     }
 
     [Fact]

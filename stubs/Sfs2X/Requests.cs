@@ -1,6 +1,6 @@
 // Stand-in for the SmartFoxServer 2X client API (Sfs2X.Requests): requests that hold their
-// arguments for the in-process server, written from what the game's scripts call. Not the real
-// client library.
+// arguments, sent over loopback TCP to the stand-in server (Wire.cs, StandInServer.cs), written from
+// what the game's scripts call. Not the real client library.
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 

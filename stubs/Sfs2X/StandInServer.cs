@@ -2,9 +2,9 @@
 // SmartFox client stand-ins of every game process reach over loopback TCP (Listen; Wire.cs). The
 // game's real server extension is not available; this one is written only from what the game's
 // scripts send and read. It keeps accounts, sessions, rooms,
-// a match queue and a plain battle state (positions, facing, formation, turns, days). It does not
-// implement the battle rules: commands other than move, facing and formation only mark the army
-// as having acted.
+// a match queue and a plain battle state (positions, facing, formation, soldiers, turns, days). It
+// does not rebuild the game server's battle rules: besides move, facing and formation it offers only
+// a plain attack on a neighbouring enemy (L2ArmyCmd), and no strategies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -116,8 +116,11 @@ namespace Sfs2X.Util
         private const int CMD_YIDONG = 0;
         private const int CMD_ZHENXING = 1;
         private const int CMD_FANGXIANG = 2;
+        private const int CMD_TONGCHANG = 3;
         private const int CMD_BUZHEN = 30;
         private const int ATOM_MOVE = 1;
+        private const int ATOM_ATTACK = 2;
+        private const int ATOM_HP_CHANGE = 6;
         private const int ATOM_FORMAT = 4;
         private const int ATOM_DIR = 7;
         private const int ATOM_ACTED = 11;
@@ -787,7 +790,8 @@ namespace Sfs2X.Util
                         Name = "武将" + armyId,
                         Wu = (byte)(70 + armyId % 20),
                         Zhi = (byte)(60 + (armyId * 7) % 30),
-                        X = pl.Attacker ? 3 : MAP_SIZE - 4,
+                        // The sides start 4 cells apart: one move (3 steps) brings an army next to an enemy.
+                        X = pl.Attacker ? 8 : 12,
                         Y = 8 + 2 * k + (pl.Assist ? 4 : 0),
                         Dir = pl.Attacker ? DIR_RIGHT : DIR_LEFT
                     });
@@ -964,9 +968,10 @@ namespace Sfs2X.Util
 
         /// <summary>
         /// Offers move, formation and facing to the player whose turn it is, for an army of theirs
-        /// that has not acted, with a move range of every free cell within 3 steps. Asked from any
-        /// other cell than the army's own (after the client drew a move) the menu is empty, so the
-        /// client goes on to pick a facing.
+        /// that has not acted, with a move range of every free cell within 3 steps, and attack with
+        /// the ids of the living enemy armies next to it. Asked from any other cell than the army's
+        /// own (after the client drew a move) it offers only attack, with the enemies next to that
+        /// cell; with none there the menu is empty, so the client goes on to pick a facing.
         /// </summary>
         private void GetMenu(Session s, ExtensionRequest req, ISFSObject p)
         {
@@ -982,8 +987,9 @@ namespace Sfs2X.Util
             Army a = g.FindArmy(p.GetInt("id"));
             rsp.PutInt("id", p.GetInt("id"));
             List<int> menu = new List<int>();
-            if (a != null && g.Phase == PHASE_TURN && g.CurPlayer == s.User.Name && a.Owner == s.User.Name
-                && !a.Dead && !a.Acted && p.GetInt("xy") == Code(a.X, a.Y))
+            bool mine = a != null && g.Phase == PHASE_TURN && g.CurPlayer == s.User.Name && a.Owner == s.User.Name
+                && !a.Dead && !a.Acted;
+            if (mine && p.GetInt("xy") == Code(a.X, a.Y))
             {
                 menu.Add(CMD_YIDONG);
                 menu.Add(CMD_ZHENXING);
@@ -1002,16 +1008,37 @@ namespace Sfs2X.Util
                 }
                 rsp.PutIntArray("moverange", range.ToArray());
             }
+            List<Army> enemies = mine ? EnemiesNextTo(g, a, p.GetInt("xy")) : new List<Army>();
+            if (enemies.Count > 0)
+            {
+                menu.Add(CMD_TONGCHANG);
+                rsp.PutIntArray("attack", enemies.ConvertAll(e => e.Id).ToArray());
+            }
             rsp.PutIntArray("armymenu", menu.ToArray());
             Reply(s, "room.getmenu", rsp);
+        }
+
+        private bool IsAttacker(Game g, Army a)
+        {
+            return g.Players.Find(x => x.Username == a.Owner).Attacker;
+        }
+
+        /// <summary>The living armies of the other side on the four cells next to the cell (a code).</summary>
+        private List<Army> EnemiesNextTo(Game g, Army a, int cell)
+        {
+            int x = (cell >> 16) & 0xFFFF, y = cell & 0xFFFF;
+            return g.Armies.FindAll(o => !o.Dead && IsAttacker(g, o) != IsAttacker(g, a)
+                && Math.Abs(o.X - x) + Math.Abs(o.Y - y) == 1);
         }
 
         /// <summary>
         /// Checks that it is the sender's turn and army, then puts the army at the cell the client
         /// reports ("xy", or "destxy" for a move), applies the facing (move, facing) or formation
-        /// (formation, set formation), marks it acted, answers err 0 and sends the resulting
-        /// notify.atomaction to the room. Errors: 1 no game, 2 no such army, 3 not the sender's
-        /// turn or army.
+        /// (formation, set formation) or attacks the enemy next to it at "destxy" (attack: it loses
+        /// half the attacker's soldiers, at least 1, at most all it has, and is dead at 0), marks it
+        /// acted, answers err 0 and sends the resulting notify.atomaction to the room; when a side
+        /// has no living army left the game is over. Errors: 1 no game, 2 no such army, 3 not the
+        /// sender's turn or army, 4 no enemy next to it there.
         /// </summary>
         private void L2ArmyCmd(Session s, ExtensionRequest req, ISFSObject p)
         {
@@ -1059,6 +1086,30 @@ namespace Sfs2X.Util
                 d.PutInt("dir", a.Dir);
                 atoms.AddSFSObject(d);
             }
+            if (cmd == CMD_TONGCHANG)
+            {
+                Army t = EnemiesNextTo(g, a, Code(a.X, a.Y)).Find(e => Code(e.X, e.Y) == p.GetInt("destxy"));
+                if (t == null)
+                {
+                    ReplyErr(s, "room.l2armycmd", 4);
+                    return;
+                }
+                int loss = Math.Min(t.Shib, Math.Max(1, a.Shib / 2));
+                t.Shib -= loss;
+                t.Dead = t.Shib == 0;
+                SFSObject hit = new SFSObject();
+                hit.PutInt("cmd", ATOM_ATTACK);
+                hit.PutInt("armyid", a.Id);
+                hit.PutInt("xy", Code(t.X, t.Y));
+                hit.PutBool("critical", false);
+                atoms.AddSFSObject(hit);
+                SFSObject hp = new SFSObject();
+                hp.PutInt("cmd", ATOM_HP_CHANGE);
+                hp.PutInt("armyid", t.Id);
+                hp.PutInt("amount", -loss);
+                hp.PutBool("dead", t.Dead);
+                atoms.AddSFSObject(hp);
+            }
             if ((cmd == CMD_ZHENXING || cmd == CMD_BUZHEN) && p.ContainsKey("format"))
             {
                 a.Zx = p.GetInt("format");
@@ -1084,6 +1135,10 @@ namespace Sfs2X.Util
             SFSObject note = new SFSObject();
             note.PutSFSArray("aaa", atoms);
             ToRoom(g.Room, "notify.atomaction", note);
+            if (!g.Armies.Exists(o => !o.Dead && IsAttacker(g, o)) || !g.Armies.Exists(o => !o.Dead && !IsAttacker(g, o)))
+            {
+                GameOver(g);
+            }
         }
 
         private void TurnEnd(Session s, ExtensionRequest req)
@@ -1131,11 +1186,7 @@ namespace Sfs2X.Util
             }
             if (g.DaysRemain <= 0)
             {
-                g.Phase = PHASE_GAMEOVER;
-                SetRoomVariables(g.Room, g.Players, "end", g.MapId);
-                SFSObject over = new SFSObject();
-                over.PutInt("roomid", g.Room.Id);
-                ToRoom(g.Room, "gameover", over);
+                GameOver(g);
                 return;
             }
             // The armies may act again; the clients learn it from ACTED atoms, as they show them grey.
@@ -1164,6 +1215,15 @@ namespace Sfs2X.Util
             change.PutInt("turnremain", TURN_SECONDS);
             change.PutSFSObject("turn", TurnData(g));
             ToRoom(g.Room, "turnchange", change);
+        }
+
+        private void GameOver(Game g)
+        {
+            g.Phase = PHASE_GAMEOVER;
+            SetRoomVariables(g.Room, g.Players, "end", g.MapId);
+            SFSObject over = new SFSObject();
+            over.PutInt("roomid", g.Room.Id);
+            ToRoom(g.Room, "gameover", over);
         }
 
         /// <summary>
