@@ -308,9 +308,7 @@ public class JunshiTests : HostTest
         Play("click m_cells[2]");
         Assert.True(File.Exists(Path.Combine(Data, "3_save.dat")));
         Assert.Equal("l1map", Game.Scene);
-        for (int i = 0; i < 30 && !BarUp; i++)
-            Play(Shown(L.m_talkbox) ? "click m_talkbox" : Shown(L.m_ui_confirm) ? "click m_ui_confirm/m_back" : "wait 1");
-        Assert.True(BarUp);
+        ToCommandBar();
         Assert.Equal((1, 1), (Datacenter.Instance.Month, Me.m_cmdnum));
     }
 
