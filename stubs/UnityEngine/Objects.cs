@@ -94,7 +94,6 @@ namespace UnityEngine
             if (was != activeInHierarchy) Player.ActiveChanged(this, !was);
         }
 
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
@@ -150,7 +149,6 @@ namespace UnityEngine
         public Transform transform => m_gameObject?.m_transform;
         public override string name { get { return m_gameObject != null ? m_gameObject.name : base.name; } set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; } }
         public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string t) => m_gameObject.tag == t;
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public Component GetComponent(string type) => m_gameObject.GetComponent(type);

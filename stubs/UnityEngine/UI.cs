@@ -55,13 +55,11 @@ namespace UnityEngine.Events
     [Serializable] public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => m_runtime.Add(call);
-        public void RemoveListener(UnityAction call) => m_runtime.Remove(call);
         public void Invoke() => InvokeAll(new object[0]);
     }
     [Serializable] public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => m_runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_runtime.Remove(call);
         public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
     }
 }
@@ -187,7 +185,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         public ToggleGroup group;
-        public Graphic graphic;
         bool m_isOn;
         public bool isOn
         {
@@ -339,22 +336,17 @@ namespace UnityEngine.UI
         public Color32 color;
     }
 
-    /// <summary>A mesh as a list of vertices and triangles.</summary>
+    /// <summary>A mesh as a stream of vertices, three to a triangle.</summary>
     public class VertexHelper
     {
         readonly List<UIVertex> m_vertices = new List<UIVertex>();
-        readonly List<int> m_indices = new List<int>();
-        public void Clear() { m_vertices.Clear(); m_indices.Clear(); }
-        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(m_indices.Select(i => m_vertices[i])); }
-        public void AddUIVertexTriangleStream(List<UIVertex> verts)
-        {
-            foreach (UIVertex v in verts) { m_indices.Add(m_vertices.Count); m_vertices.Add(v); }
-        }
+        public void Clear() { m_vertices.Clear(); }
+        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(m_vertices); }
+        public void AddUIVertexTriangleStream(List<UIVertex> verts) { m_vertices.AddRange(verts); }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        protected Graphic graphic => GetComponent<Graphic>();
         public abstract void ModifyMesh(VertexHelper vh);
     }
     public class Shadow : BaseMeshEffect
