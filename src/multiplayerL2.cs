@@ -1786,7 +1786,7 @@ public class MultiplayerL2 : MonoBehaviour
         CmdEnd();
         // The new turn is not set up until the actions already queued have finished, so pointer,
         // gray state and control match the final board.
-        while(m_atomaction_playing)
+        while(m_atomaction_playing || m_curaction != null)
         {
             yield return 1;
         }

@@ -164,8 +164,19 @@ public class MultiplayerTests : HostTest, IDisposable
         Until(() => Text("m_l2sysinfo/m_text") == "孙权' 的回合");
         Assert.DoesNotContain(Host.Screen(), l => l.EndsWith("m_btn_turnend [button]"));
 
+        // The rival moves army 3 and ends its turn at once: the turn that arrives during the move's
+        // replay is set up once it has been played, with the turn-end button shown.
+        var move = new SFSObject();
+        move.PutInt("id", 3);
+        move.PutInt("l2cmd", (int)L2ARMYCMD.YIDONG);
+        move.PutInt("xy", new GRIDXY(12, 8).Code());
+        move.PutInt("destxy", new GRIDXY(11, 8).Code());
+        move.PutInt("dir", (int)DIR.LEFT);
+        rival.sfs.Send(new ExtensionRequest("room.l2armycmd", move, rival.sfs.LastJoinedRoom));
         rival.sfs.Send(new ExtensionRequest("room.turnend", new SFSObject(), rival.sfs.LastJoinedRoom));
-        Until(() => Host.Screen().Any(l => l.EndsWith("m_btn_turnend [button]")));
+        Until(() => Host.Field<bool>(UnityEngine.Object.FindObjectOfType<MultiplayerL2>(), "_controlable") && Host.Screen().Any(l => l.EndsWith("m_btn_quit [button]")));
+        Assert.Contains(Host.Screen(), l => l.EndsWith("m_btn_turnend [button]"));
+        Assert.Equal(new GRIDXY(11, 8).Code(), GameObject.Find("m_armyroot").transform.Find("3").GetComponent<l2_ui_army>().GridXY.Code());
         Assert.Equal("剩餘29日", Text("m_text_timeremain"));
         Assert.False(army.Acted);
         Game.Execute("click m_armyroot/1");
