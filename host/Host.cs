@@ -46,6 +46,17 @@ public partial class Host
     /// <summary>Loads the first scene and runs until the screen has settled.</summary>
     public string Start(string scene = "prestart")
     {
+        // A scene opened by name finds the game's data and sound object as PreStart leaves them,
+        // loaded by its calls (the sound prefab as the debug scenes load it, before the preferences
+        // that set its volumes); PreStart and the debug scenes load them themselves.
+        if (scene != "prestart" && scene != "l1test" && scene != "l2test")
+        {
+            PerfabManager.Load("perfabs/common/sound");
+            GameDB.PrepareForFirstRunning();
+            Datacenter.Initialize();
+            Datacenter.Instance.RetrieveGlobal();
+            Preference.Retrieve();
+        }
         Player.LoadScene(scene);
         Run(CommandSeconds - 1f);
         return Changes();

@@ -58,9 +58,6 @@ public partial class Host
     void BuildMultiPlayer(Transform canvas)
     {
         if (Object.FindObjectOfType<Client>() == null) PerfabManager.Load("perfabs/multi/client");
-        // Opened first, it also holds the sound object that the first scene keeps for the run (the
-        // title, reached by its back button, plays music on it).
-        if (SoundManager.instance == null) Scripts("SoundManager", null, typeof(SoundManager));
         MultiPlayer mp = Scripts("MultiPlayer", canvas, typeof(Refs), typeof(MultiPlayer)).GetComponent<MultiPlayer>();
         mp.m_btn_create.GetComponentInChildren<Text>().text = "创建";
         mp.m_btn_back.GetComponentInChildren<Text>().text = "返回";

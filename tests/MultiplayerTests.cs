@@ -263,6 +263,16 @@ public class MultiplayerTests : HostTest, IDisposable
         Until(() => Text(room + "/m_text_roomname") == null && Text("m_btn_create/Text") == "创建");
         Game.Execute("click m_btn_back");
         Assert.Equal("startscene", Game.Scene);
+
+        // The title, reached without PreStart, has the game's data: new game lists the stories,
+        // load and multiplayer open their scenes.
+        Game.Clicks("m_btn_newgame", "m_btn_story");
+        Assert.Equal("190年  1月 董卓亂京", Text("m_btn_story[0]/Text"));
+        Game.Clicks("SelectStory/m_btn_back", "m_btn_continuegame");
+        Assert.Equal("loadgame", Game.Scene);
+        Game.Clicks("m_btn_back", "m_btn_multiplayer");
+        Until(() => Game.Scene == "multiplayerSimp");
+        Assert.DoesNotContain(Player.Errors, e => e.Contains("Exception"));
     }
 }
 
