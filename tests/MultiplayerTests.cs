@@ -47,6 +47,9 @@ public class MultiplayerTests : HostTest, IDisposable
         return other;
     }
 
+    /// <summary>The battle has given this player its turn (the raw flag, set even while a replay is pending).</summary>
+    static bool MyTurn() => UnityEngine.Object.FindObjectOfType<MultiplayerL2>() is MultiplayerL2 l2 && Host.Field<bool>(l2, "_controlable");
+
     static string Text(string path) => Host.Screen().FirstOrDefault(l => l.Contains(path + ": "))?.Split(": ", 2)[1];
 
     /// <summary>The title's multiplayer button: a new player's first login gets the account the server
@@ -103,7 +106,7 @@ public class MultiplayerTests : HostTest, IDisposable
         Game.Execute("click m_btn_match");
         var rival = Rival();
         Match(rival.sfs);
-        Until(() => Game.Scene == "multiplayl2" && UnityEngine.Object.FindObjectOfType<MultiplayerL2>() is MultiplayerL2 l2 && Host.Field<bool>(l2, "_controlable"));
+        Until(() => Game.Scene == "multiplayl2" && MyTurn());
         rival.sfs.Send(new JoinRoomRequest(MultiplayerL2.RoomId, ""));
         return rival;
     }
@@ -174,7 +177,7 @@ public class MultiplayerTests : HostTest, IDisposable
         move.PutInt("dir", (int)DIR.LEFT);
         rival.sfs.Send(new ExtensionRequest("room.l2armycmd", move, rival.sfs.LastJoinedRoom));
         rival.sfs.Send(new ExtensionRequest("room.turnend", new SFSObject(), rival.sfs.LastJoinedRoom));
-        Until(() => Host.Field<bool>(UnityEngine.Object.FindObjectOfType<MultiplayerL2>(), "_controlable") && Host.Screen().Any(l => l.EndsWith("m_btn_quit [button]")));
+        Until(() => MyTurn() && Host.Screen().Any(l => l.EndsWith("m_btn_quit [button]")));
         Assert.Contains(Host.Screen(), l => l.EndsWith("m_btn_turnend [button]"));
         Assert.Equal(new GRIDXY(11, 8).Code(), GameObject.Find("m_armyroot").transform.Find("3").GetComponent<l2_ui_army>().GridXY.Code());
         Assert.Equal("剩餘29日", Text("m_text_timeremain"));
@@ -198,7 +201,7 @@ public class MultiplayerTests : HostTest, IDisposable
         Until(() => other.Screen().Contains("m_btn_match [button]"));
         Game.Execute("click m_btn_match");
         other.Do("click m_btn_match");
-        Until(() => Game.Scene == "multiplayl2" && Host.Field<bool>(UnityEngine.Object.FindObjectOfType<MultiplayerL2>(), "_controlable"));
+        Until(() => Game.Scene == "multiplayl2" && MyTurn());
 
         // Army 1 moves next to army 3 and attacks it (通常): the target loses half the attacker's
         // 5000 soldiers, shown in hundreds on the army and in the defenders' total.
