@@ -46,16 +46,13 @@ public partial class Host
     /// <summary>Loads the first scene and runs until the screen has settled.</summary>
     public string Start(string scene = "prestart")
     {
-        // A scene opened by name finds the game's data and sound object as PreStart leaves them,
-        // loaded by its calls (the sound prefab as the debug scenes load it, before the preferences
-        // that set its volumes); PreStart and the debug scenes load them themselves.
+        // A scene opened by name starts after what the first scene leaves for the whole run (sound,
+        // release version, ads manager, data, preferences); the debug scenes set up their own.
         if (scene != "prestart" && scene != "l1test" && scene != "l2test")
         {
-            PerfabManager.Load("perfabs/common/sound");
-            GameDB.PrepareForFirstRunning();
-            Datacenter.Initialize();
-            Datacenter.Instance.RetrieveGlobal();
-            Preference.Retrieve();
+            Player.LoadScene("prestart");
+            Run(CommandSeconds - 1f);
+            m_glimpsed.Clear();
         }
         Player.LoadScene(scene);
         Run(CommandSeconds - 1f);

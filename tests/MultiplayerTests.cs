@@ -267,11 +267,13 @@ public class MultiplayerTests : HostTest, IDisposable
         Game.Execute("click m_btn_back");
         Assert.Equal("startscene", Game.Scene);
 
-        // The title, reached without PreStart, has the game's data: new game lists the stories,
-        // load and multiplayer open their scenes.
+        // The title, reached from a scene opened by name, has what the first scene leaves: new game
+        // lists the stories and shows a chosen group, load and multiplayer open their scenes.
         Game.Clicks("m_btn_newgame", "m_btn_story");
         Assert.Equal("190年  1月 董卓亂京", Text("m_btn_story[0]/Text"));
-        Game.Clicks("SelectStory/m_btn_back", "m_btn_continuegame");
+        Game.Clicks("m_btn_story[1]", "SelectStory/m_btn_ok", "m_grid/2");
+        Assert.Equal("5480", Text("m_groupinfo/m_jin"));
+        Game.Clicks("SelectGroup/m_btn_back", "SelectStory/m_btn_back", "m_btn_continuegame");
         Assert.Equal("loadgame", Game.Scene);
         Game.Clicks("m_btn_back", "m_btn_multiplayer");
         Until(() => Game.Scene == "multiplayerSimp");
