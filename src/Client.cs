@@ -317,10 +317,13 @@ public class Client : MonoBehaviour
 
     public void DisposeSFS()
     {
+        sfs.RemoveEventListener(Sfs2X.Core.SFSEvent.CONNECTION, OnConnection);
         sfs.RemoveEventListener(Sfs2X.Core.SFSEvent.CONNECTION_LOST, OnConnectionLost);
         sfs.RemoveEventListener(Sfs2X.Core.SFSEvent.LOGIN, OnLogin);
         sfs.RemoveEventListener(Sfs2X.Core.SFSEvent.LOGIN_ERROR, OnLoginError);
         sfs.RemoveEventListener(Sfs2X.Core.SFSEvent.PING_PONG, OnPingPong);
+        if (sfs.IsConnected)
+            sfs.Disconnect();
         sfs = null;
         _login = false;
 

@@ -58,6 +58,12 @@ namespace Sfs2X
         /// <summary>When true, DEBUG-level messages reach log listeners; INFO and above always do.</summary>
         public bool Debug { get; set; }
 
+        /// <summary>True from a successful Connect until the connection is lost.</summary>
+        public bool IsConnected
+        {
+            get { return m_socket != null && !m_lost; }
+        }
+
         /// <summary>The settings given to the last Connect; null before it.</summary>
         public ConfigData Config { get; private set; }
 
