@@ -2169,12 +2169,11 @@ public class Datacenter
         return raw_sv;
     }
 	/// <summary>
-	/// level indexes a column and is valid only for 0 to 5. A level of 6 passes the check but goes
-	/// out of range.
+	/// level indexes a column and is valid only for 0 to 5. A level above 5 logs and returns 0.
 	/// </summary>
 	public int GetExpByLevel(int level, int grow)
 	{
-		if(grow > 15 || level > 6)
+		if(grow > 15 || level > 5)
 		{
 			Debug.LogError("grow/level err:" + grow.ToString() +"-" + level.ToString());
 			return 0;
