@@ -221,8 +221,8 @@ public class MultiPlayer : MonoBehaviour
             }
         });
 
-        // When already logged in, OnLogin has just run above, so the listeners are added twice
-        // here.
+        // When already logged in, OnLogin has just run above, so it runs twice here; it removes
+        // its listeners before adding them.
         if (Client.Instance.isLogin)
         {
             OnLogin();
@@ -257,6 +257,10 @@ public class MultiPlayer : MonoBehaviour
     void OnSfsLogin(int err, string errinfo) { if (err == 0) OnLogin(); }
     void OnLogin()
     {
+        Client.Instance.sfs.RemoveEventListener(SFSEvent.ROOM_ADD, OnRoomAdd);
+        Client.Instance.sfs.RemoveEventListener(SFSEvent.ROOM_REMOVE, OnRoomRemove);
+        Client.Instance.sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
+        Client.Instance.sfs.RemoveEventListener(SFSEvent.ROOM_VARIABLES_UPDATE, OnRoomVariableUpdate);
         Client.Instance.sfs.AddEventListener(SFSEvent.ROOM_ADD, OnRoomAdd);
         Client.Instance.sfs.AddEventListener(SFSEvent.ROOM_REMOVE, OnRoomRemove);
         Client.Instance.sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
@@ -392,6 +396,7 @@ public class MultiPlayer : MonoBehaviour
                 else {
                     m_btn_btn1.gameObject.SetActive(true);
                     m_btn_btn1.GetComponentInChildren<Text>().text = "继续游戏";
+                    m_btn_btn1.onClick.RemoveAllListeners();
                 }
 
             } else {
