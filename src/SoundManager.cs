@@ -113,6 +113,7 @@ public class SoundManager : MonoBehaviour {
         m_bg.Play();
         // Volume is restored to the maximum here because the fade-out above left it at 0.
         m_bg.volume = m_max_bgm;
+        m_bg.loop = true;
 
         // A track with a second part plays its first clip once; Update notices it has stopped and
         // moves on to ui_bgm_2.
