@@ -65,5 +65,6 @@ public class StoryCfg : MonoBehaviour
         m_tg_like_rel.isOn = Datacenter.Instance.m_storycfg.m_like_ralationship ;
         m_sd_difficult.value = (int)Datacenter.Instance.m_storycfg.m_difficult;
         m_tg_customheroen.isOn = Datacenter.Instance.m_storycfg.m_customhero_enable;
+        m_tg_zoc.isOn = Datacenter.Instance.m_storycfg.m_zoc;
     }
 }

@@ -51,10 +51,12 @@ public class NewGameTests : HostTest
         Play("click m_touch2start", "click m_btn_newgame", "click m_btn_story", "click m_tg_cusGroupEn", "click SelectStory/m_btn_back");
         Play("click m_btn_newgame", "click m_btn_player");
         Assert.Equal("gamemode", Game.Scene);
+        Datacenter.Instance.m_storycfg.m_zoc = true;   // as a loaded game left it
         Play("click m_btn_random");
         Assert.Equal("storycfg", Game.Scene);
         Play("click StoryCfg/m_btn_ok");
         Assert.Equal("l1map", Game.Scene);
+        Assert.True(Datacenter.Instance.m_storycfg.m_zoc);
         Assert.Equal("2", Datacenter.Instance.m_storyid);
         Assert.Equal(new[] { 1 }, Datacenter.Instance.Groups.Where(g => g.m_isplayer).Select(g => g.m_id));
         Assert.Null(Datacenter.Instance.GetDataGroup(1000));
