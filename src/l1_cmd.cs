@@ -972,12 +972,12 @@ public class l1_cmd : MonoBehaviour
             && Datacenter.Instance.Month != 10)
             yield break;
         int max_citynum = 0;
-        if (group.HasTech(TECH_ITEM.KAIFA_LV1))
-            max_citynum = 3;
+        if (group.HasTech(TECH_ITEM.KAIFA_LV3))
+            max_citynum = 18;
         else if (group.HasTech(TECH_ITEM.KAIFA_LV2))
             max_citynum = 9;
-        else if (group.HasTech(TECH_ITEM.KAIFA_LV3))
-            max_citynum = 18;
+        else if (group.HasTech(TECH_ITEM.KAIFA_LV1))
+            max_citynum = 3;
         else yield break;
         List<DataCity> citylist =
             Datacenter.Instance.GetCityByFilter(
