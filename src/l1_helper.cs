@@ -946,19 +946,19 @@ public static class l1_helper {
 	}
 
     /// <summary>
-    /// Picks distinct months from 0 to 11 as bits. The tech checks run LV1 first, so having LV1
-    /// gives 3 even when higher levels are owned.
+    /// Picks distinct months from 0 to 11 as bits. The tech checks run LV3 first, so the highest
+    /// owned level decides the count.
     /// </summary>
     public static int GenNewMarketMash(DataGroup group) {
 
         int v = 0;
         int cnt = 2;
-        if (group.HasTech(TECH_ITEM.SHICHANG_LV1))
-            cnt = 3;
+        if (group.HasTech(TECH_ITEM.SHICHANG_LV3))
+            cnt = 5;
         else if (group.HasTech(TECH_ITEM.SHICHANG_LV2))
             cnt = 4;
-        else if (group.HasTech(TECH_ITEM.SHICHANG_LV3))
-            cnt = 5;
+        else if (group.HasTech(TECH_ITEM.SHICHANG_LV1))
+            cnt = 3;
 
         List<int> l = new List<int> {0,1,2,3,4,5,6,7,8,9,10,11};
         while (cnt-- > 0) {
