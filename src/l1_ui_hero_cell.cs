@@ -37,9 +37,9 @@ public class l1_ui_hero_cell : MonoBehaviour {
 			if (m_datahero != null)
 			{
 				m_name.text = m_datahero.m_name_t;
-				if (m_datahero.m_datagroup != null)
+				if (m_datahero.m_datagroup != null && m_datahero.m_datagroup.m_master != null)
 				{
-					// m_datagroup.m_master is used without a null check, unlike the heroinfo
+					// m_datagroup.m_master is checked for null, like the heroinfo
 					// panel, which checks Master first.
 					m_group.text = m_datahero.m_datagroup.m_master.m_name_t;
 				}
