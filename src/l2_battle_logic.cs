@@ -373,7 +373,7 @@ public class l2_battle_logic : MonoBehaviour
 		foreach (DataArmy allydata in m_battle.m_groupb_allies)
 		{
 			// Defending allies with zero travel days are created now but are placed by
-			// SetArmyPositionInit, which skips armies already in m_army.
+			// SetArmyPositionInit, which skips armies already placed in m_army.
 			if (allydata.m_daystowar == 0)
 			{
 				InitArmy(allydata);
@@ -552,9 +552,10 @@ public class l2_battle_logic : MonoBehaviour
 			// An army joins when 30 - m_daystowar >= days remaining. With 25 days left, an army 5
 			// days out joins (25 >= 25), and one 6 days out waits until 24 are left. Armies
 			// already on the field, dead or departed are skipped.
-			if (30 - darmy.m_daystowar >= days_remain && !m_army.ContainsKey(darmy.m_hero.m_id) && !darmy.m_dead && !darmy.m_leave)
+			bool precreated = m_army.ContainsKey(darmy.m_hero.m_id) && !m_army[darmy.m_hero.m_id].gameObject.activeSelf && m_army_groupb_allies.Contains(m_army[darmy.m_hero.m_id]);
+			if (30 - darmy.m_daystowar >= days_remain && (!m_army.ContainsKey(darmy.m_hero.m_id) || precreated) && !darmy.m_dead && !darmy.m_leave)
 			{
-				l2_ui_army army = InitArmy(darmy);
+				l2_ui_army army = precreated ? m_army[darmy.m_hero.m_id] : InitArmy(darmy);
 				List<GRIDXY> xylist = null;
 				// Entry cells per source city are cached after the first lookup. Only non-empty
 				// results are cached, so an empty lookup is retried next time.
@@ -945,6 +946,10 @@ public class l2_battle_logic : MonoBehaviour
 		// so the end conditions see the death.
 		if (recheck_turn)
 		{
+			CollectQue();
+			m_curgroup = m_turn_que[0];
+			m_turn_que.RemoveAt(0);
+			yield return StartCoroutine(SetArmyPositionInit(m_battle.m_remaintime));
 			CheckNum = 0;
 			StopAllCoroutines();
 			yield return StartCoroutine(CheckAndUpdateTurn());

@@ -295,20 +295,40 @@ public class BattleTests : HostTest
     [Fact]
     public void ADayHealsOnTheBaseCalmsTheSteadyEatsGrainAndBringsLateArmies()
     {
-        // 關羽 rests wounded on his base, 張飛 (沉著) is confused; 簡雍 is a day's march behind.
-        DataBattle b = Battle(2, 5, new[] { 4, 5, 6 }, new[] { 17 }, x => x.m_groupa[2].m_daystowar = 1);
+        // 關羽 rests wounded on his base, 張飛 (沉著) is confused; 簡雍 is a day's march behind;
+        // 文醜, with one soldier left, stands in fire.
+        DataBattle b = Battle(2, 5, new[] { 4, 5, 6 }, new[] { 17, 18 }, x => x.m_groupa[2].m_daystowar = 1);
         Place(2);
         Put(4, Logic.m_attackerbase_pos.x, Logic.m_attackerbase_pos.y);
         Army(4).Shangbing = 1000;
         Skill(5, SKILL.CHENZHUO);
         Army(5).Hunluan = true;
+        Put(18, 18, 18);
+        Army(18).Shibing = 1;
+        l2_battle_map.Instance.SetFire(18, 18, true);
+        UnityEngine.Random.InitState(4);
         EndTurns(1);
         Cell(11, 1);
         Until(PlayerTurn);
+        Assert.True(Army(18).Dead);
         Assert.Equal(29, b.m_remaintime);
         Assert.True(Army(4).Shangbing < 1000 && b.m_groupa_bingliang < 10000);
         Assert.False(Army(5).Hunluan);
         Assert.True(Army(6).gameObject.activeSelf && Army(6).GridXY.Equals(new GRIDXY(11, 1)));
+        NoFaults();
+    }
+
+    [Fact]
+    public void ADefendingAllyAlreadyAtHandIsPlacedAndShown()
+    {
+        // 公孫瓚 (group 4, from city 2) comes to 顏良's aid with no days to march.
+        Battle(2, 5, new[] { 4 }, new[] { 17 }, x =>
+        {
+            x.m_groupidb_allies = 4;
+            x.m_groupb_allies.Add(new DataArmy(Datacenter.Instance.GetDataHero(7)) { m_attacker = false });
+        });
+        Place(1);
+        Assert.True(Army(7).gameObject.activeSelf && Army(7).GridXY.x >= 0);
         NoFaults();
     }
 
