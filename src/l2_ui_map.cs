@@ -293,17 +293,16 @@ public class l2_ui_map:MonoBehaviour
 
     public Vector2 Grid2ScreenPos(GRIDXY xy){
         Vector2 p = Grid2Pos(xy);
-        Vector3 v = m_map.InverseTransformPoint(p.x,p.y,0);
+        Vector3 v = m_map.TransformPoint(p.x,p.y,0);
         return Camera.main.WorldToScreenPoint(v);
     }
 
     /// <summary>
-    /// Not the inverse of Grid2Pos: the 4-unit origin is not subtracted, so points near a square's
-    /// lower edge map to the square below or to its left.
+    /// The inverse of Grid2Pos: the 4-unit origin is subtracted before dividing by the square size.
     /// </summary>
     public GRIDXY Pos2Grid(Vector2 pos)
     {
-        Vector2 adj = pos;
+        Vector2 adj = pos - m_map_org;
         return new GRIDXY((int)(adj.x / m_gridwh.x), (int)(adj.y / m_gridwh.y));
     }
 
