@@ -87,7 +87,7 @@ public class listv2_celllist
     /// <summary>
     /// Sorts the rows in place by column idx; m_celllist_idx keeps the original order, so GetOrgIdx
     /// and GetNewIdx stay valid after any number of sorts. An idx at or past the heading count is
-    /// ignored. Every row must hold at least idx+1 cells. List.Sort is not stable, so rows with
+    /// ignored. Rows with fewer than idx+1 cells sort before the others. List.Sort is not stable, so rows with
     /// equal keys may swap on each sort.
     /// </summary>
     public void SortBy(int idx, SORT_METHO sm)
@@ -98,6 +98,8 @@ public class listv2_celllist
         m_celllist.Sort(
             delegate(List<listv2_atom> x, List<listv2_atom> y)
             {
+                if (x.Count <= idx || y.Count <= idx)
+                    return (x.Count > idx).CompareTo(y.Count > idx);
                 listv2_atom xx = x[idx];
                 listv2_atom yy = y[idx];
 
@@ -155,7 +157,7 @@ public class listv2_celllist
                         }
                     }
                     else
-                        return xx.m_text.CompareTo(yy.m_text);
+                        return sm == SORT_METHO.RAISE ? xx.m_text.CompareTo(yy.m_text) : yy.m_text.CompareTo(xx.m_text);
                 }
 
             }
