@@ -47,7 +47,7 @@ public class ui_flash: MonoBehaviour
 	{
 		m_bflash = b;
         // Colour is reset to opaque white whether flashing is turned on or off.
-        m_image.color = new Color (1, 1, 1, 1);
+        m_graph.color = new Color (1, 1, 1, 1);
 	}
 
 }
