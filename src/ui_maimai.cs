@@ -61,6 +61,7 @@ public class ui_maimai : MonoBehaviour {
 		//现在的金
 		m_slider.value = group.m_jin;
 		m_slider.wholeNumbers = true;
+		m_slider.onValueChanged.Invoke(m_slider.value);
 	}
 
 	private void OnSliderChange() {
