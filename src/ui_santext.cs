@@ -18,6 +18,6 @@ public class ui_santext {
                 clr = Refs.Instance.m_cmd_yellow;
                 break;
         }
-        return string.Format("<#{0}>{1}/color", clr.ToString(), text);
+        return string.Format("<color=#{0}>{1}</color>", ColorUtility.ToHtmlStringRGBA(clr), text);
     }
 }

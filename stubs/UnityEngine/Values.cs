@@ -102,6 +102,15 @@ namespace UnityEngine
         public override string ToString() => string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
+    public static class ColorUtility
+    {
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
+        }
+    }
+
     public struct Color32
     {
         public byte r, g, b, a;
