@@ -119,7 +119,7 @@ public class ui_simwar : MonoBehaviour {
         List<DataArmy> defender_onfield = new List<DataArmy>();
 
         // Armies that arrived on or before the starting day are already on the field; later ones
-        // join in the loop below on their exact day.
+        // join in the loop below once their day has been reached.
         foreach (DataArmy darmy in battle.m_groupa)
         {
             if (darmy.m_daystowar <= 30 - battle.m_remaintime)
@@ -149,9 +149,9 @@ public class ui_simwar : MonoBehaviour {
             m_title.text = string.Format("{0}之戰(第{1}日)", battle.m_defend_city.m_name, battle.m_remaintime);
             foreach (DataArmy darmy in battle.m_groupa)
             {
-                // Only an exact match on the arrival day adds a latecomer. An army whose day is
-                // skipped by a 2-day step is never added.
-                if (darmy.m_daystowar == 30 - battle.m_remaintime)
+                // A latecomer is added once its arrival day has been reached, even when a 2-day
+                // step skips over that exact day.
+                if (darmy.m_daystowar <= 30 - battle.m_remaintime)
                 {
                     if (!attacker_onfield.Contains(darmy))
                     {
@@ -161,7 +161,7 @@ public class ui_simwar : MonoBehaviour {
             }
             foreach (DataArmy darmy in battle.m_groupb)
             {
-                if (darmy.m_daystowar == 30 - battle.m_remaintime)
+                if (darmy.m_daystowar <= 30 - battle.m_remaintime)
                 {
                     if (!defender_onfield.Contains(darmy))
                     {
