@@ -44,7 +44,8 @@ public class ui_talk : MonoBehaviour
         m_talklist = talklist;
         m_index = 0;
         m_bcurtalk1 = true;
-        // m_hookinput is not set here, so clicking depends on what the last single-line Show left.
+        // Player clicks are always enabled for a list of lines.
+        m_hookinput = true;
         m_mode = DetectTalkMode(talklist);
 
         if (m_mode == TALKMODE.SINGLE)
@@ -67,6 +68,15 @@ public class ui_talk : MonoBehaviour
 
         m_timeout = timeout;
         PlayTalk();
+
+        if (IsInvoking("AutoPlay"))
+        {
+            CancelInvoke("AutoPlay");
+        }
+        if (m_timeout > 0)
+        {
+            Invoke("AutoPlay", m_timeout);
+        }
 	}
 
     public void Show(int heroid, string content, float timeout=0, bool clickable = true)
@@ -106,12 +116,12 @@ public class ui_talk : MonoBehaviour
 
         Clicked = false;
 
+        if (IsInvoking("AutoPlay"))
+        {
+            CancelInvoke("AutoPlay");
+        }
         if (timeout!=0)
         {
-            if (IsInvoking("AutoPlay"))
-            {
-                CancelInvoke("AutoPlay");
-            }
             Invoke("AutoPlay", timeout);
         }
     }
