@@ -2978,8 +2978,8 @@ public class Datacenter
 		return (int)(bingliang / (shibing / 10000.0f * need_base));
 	}
     /// <summary>
-    /// With a null group no tech or AI discount applies. Only LV1 is checked first, so a faction
-    /// holding several tuntian levels gets the LV1 cut. AI factions use half the base. Result =
+    /// With a null group no tech or AI discount applies. LV3 is checked first, so the highest
+    /// tuntian level held decides the cut. AI factions use half the base. Result =
     /// shibing * base * days / 10000.
     /// </summary>
     public int CalcBinliangNeedNormal(DataGroup group, int shibing, int days)
@@ -3000,16 +3000,16 @@ public class Datacenter
         
         if (group!=null)
         {
-            if (group.HasTech(TECH_ITEM.TUNTIAN_LV1))
+            if (group.HasTech(TECH_ITEM.TUNTIAN_LV3))
             {
-                need_base -= 1;
+                need_base -= 3;
             }else if (group.HasTech(TECH_ITEM.TUNTIAN_LV2))
             {
                 need_base -= 2;
             }
-            else if (group.HasTech(TECH_ITEM.TUNTIAN_LV3))
+            else if (group.HasTech(TECH_ITEM.TUNTIAN_LV1))
             {
-                need_base -= 3;
+                need_base -= 1;
             }
             need_base = Mathf.Clamp(need_base, 0, 100);
         }
