@@ -2186,7 +2186,7 @@ public class Datacenter
     /// </summary>
     public IEnumerator AddExp(DataHero hero, int add, ui_sysinfo ui_si)
     {
-        hero.m_exp += Mathf.Clamp(add, 0, 60000 - hero.m_exp);
+        hero.m_exp += Mathf.Clamp(add, 0, DataHero.ExpMax - hero.m_exp);
         int skill_level = CalcSkillValid(hero.m_exp, hero.m_grow);
         if (skill_level > hero.m_skill_valid && skill_level <= 6)
         {
@@ -2207,7 +2207,7 @@ public class Datacenter
     }
 	public void AddExp(DataHero hero, int add)
 	{
-		hero.m_exp += Mathf.Clamp (add, 0, 60000 - hero.m_exp);
+		hero.m_exp += Mathf.Clamp (add, 0, DataHero.ExpMax - hero.m_exp);
 		//update skillvalid
 		int skill_level = CalcSkillValid(hero.m_exp, hero.m_grow);
 
@@ -2217,7 +2217,7 @@ public class Datacenter
 	}
 	public void AddYongming(DataHero hero, int add)
 	{
-		hero.m_yongming = Mathf.Clamp (hero.m_yongming + add, 0, 10000);
+		hero.m_yongming = Mathf.Clamp (hero.m_yongming + add, 0, DataHero.YongmingMax);
 	}
 
     public void UpdateMetaGroup()

@@ -590,8 +590,8 @@ public class l1_ai : MonoBehaviour
 			int shiqiadd = xunlianadd / 2;
 			// Training and morale are clamped so neither passes 100; morale grows by half of the
 			// training gain.
-			hero.m_xunlian += Mathf.Clamp (xunlianadd, 0, 100 - hero.m_xunlian);
-			hero.m_shiqi += Mathf.Clamp (shiqiadd, 0, 100 - hero.m_shiqi);
+			hero.m_xunlian += Mathf.Clamp (xunlianadd, 0, DataHero.XunlianMax - hero.m_xunlian);
+			hero.m_shiqi += Mathf.Clamp (shiqiadd, 0, DataHero.ShiqiMax - hero.m_shiqi);
 			Datacenter.Instance.AddExp (hero, 50);
 		}
 	}
@@ -696,7 +696,7 @@ public class l1_ai : MonoBehaviour
 				var herozhong = listherogroup [0];
 				AILog (string.Format ("{0}baojiang{1}", group.m_master.DebugName, herozhong.DebugName));
 				int zhonggrow = Datacenter.Instance.CalcZhongGrow (herozhong, 100);
-				herozhong.m_zhong += Mathf.Clamp (zhonggrow, 0, 100 - herozhong.m_zhong);
+				herozhong.m_zhong += Mathf.Clamp (zhonggrow, 0, DataHero.ZhongMax - herozhong.m_zhong);
 				group.m_jin -= 100;
 				redautoassign = true;
 			}

@@ -2832,7 +2832,7 @@ public class l1_cmd : MonoBehaviour
             else if (zhong_dec > 0)
             {
                 // Loyalty loss is kept within 0..100. A result of 0 means failure.
-                desthero.m_zhong = Mathf.Clamp(desthero.m_zhong - zhong_dec, 0, 100);
+                desthero.m_zhong = Mathf.Clamp(desthero.m_zhong - zhong_dec, 0, DataHero.ZhongMax);
                 int rn_event = Random.Range(1, 4);
                 if (rn_event == 1)
                     lijian_rs_str = string.Format("{0}開始懷疑自己在{1}軍中的地位.",
@@ -3608,8 +3608,8 @@ public class l1_cmd : MonoBehaviour
             {
                 int xunlian_add = Datacenter.Instance.CalcXunlian(desthero, hero);
                 int shiqi_add = xunlian_add / 2;
-                hero.m_xunlian += Mathf.Clamp(xunlian_add, 0, 100 - hero.m_xunlian);
-                hero.m_shiqi += Mathf.Clamp(shiqi_add, 0, 100 - hero.m_shiqi);
+                hero.m_xunlian += Mathf.Clamp(xunlian_add, 0, DataHero.XunlianMax - hero.m_xunlian);
+                hero.m_shiqi += Mathf.Clamp(shiqi_add, 0, DataHero.ShiqiMax - hero.m_shiqi);
             }
         }
         CloseDynUI();

@@ -586,9 +586,9 @@ public class l1_logic : MonoBehaviour
         {
             hero.m_skill_valid = 2;
             hero.m_exp = Datacenter.Instance.GetExpByLevel(hero.m_skill_valid, hero.m_grow);
-            hero.m_exp = Mathf.Clamp(hero.m_exp, 0, 60000);
+            hero.m_exp = Mathf.Clamp(hero.m_exp, 0, DataHero.ExpMax);
             hero.m_yongming = hero.WU * 10 + Random.Range(0, 100);
-            hero.m_yongming = Mathf.Clamp(hero.m_yongming, 0, 10000);
+            hero.m_yongming = Mathf.Clamp(hero.m_yongming, 0, DataHero.YongmingMax);
 
             DataHero followhero = null;
             // A parent is only looked up when family ties are turned on and parentid is between 0
@@ -1026,10 +1026,10 @@ public class l1_logic : MonoBehaviour
 						// ruler.
 						int link_dlt = Mathf.Abs (hero.m_like - hero.m_datagroup.Master.m_like) / 10;
 						int zhong_dec = Random.Range (0, Mathf.Min (link_dlt, zhong_dec_max));
-						hero.m_zhong = Mathf.Clamp (hero.m_zhong - zhong_dec, 0, 100);
+						hero.m_zhong = Mathf.Clamp (hero.m_zhong - zhong_dec, 0, DataHero.ZhongMax);
 						
-						hero.m_xunlian = Mathf.Clamp (hero.m_xunlian - 1, 0, 100);
-						hero.m_shiqi = Mathf.Clamp (hero.m_shiqi - shiqi_dec, 0, 100);
+						hero.m_xunlian = Mathf.Clamp (hero.m_xunlian - 1, 0, DataHero.XunlianMax);
+						hero.m_shiqi = Mathf.Clamp (hero.m_shiqi - shiqi_dec, 0, DataHero.ShiqiMax);
 					}
 				}
 			}	

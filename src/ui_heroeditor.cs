@@ -434,7 +434,7 @@ public class ui_heroeditor : MonoBehaviour {
         hero.m_skill_valid = 2;
         hero.m_exp = Datacenter.Instance.GetExpByLevel(hero.m_skill_valid, hero.m_grow);
         // Experience is capped at 60000.
-        hero.m_exp = Mathf.Clamp(hero.m_exp, 0, 60000);
+        hero.m_exp = Mathf.Clamp(hero.m_exp, 0, DataHero.ExpMax);
     }
 
     void GenZhenxing(DataHero hero)
