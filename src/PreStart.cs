@@ -24,12 +24,12 @@ public class PreStart : MonoBehaviour
 		// Only Android and iOS load a push notification prefab; other platforms load none.
 		if(Application.platform == RuntimePlatform.Android)
 		{
-			GameObject pushnotifier_android = (GameObject)PerfabManager.Load("perfabs/multi/AndroidPushNotification");
+			GameObject pushnotifier_android = PerfabManager.Load("perfabs/multi/AndroidPushNotification");
 			pushnotifier_android.name = "AndroidPushNotification";
 		}
 		else if(Application.platform == RuntimePlatform.IPhonePlayer)
 		{
-			GameObject pushnotifier_ios = (GameObject)PerfabManager.Load("perfabs/multi/IOSPushNotification");
+			GameObject pushnotifier_ios = PerfabManager.Load("perfabs/multi/IOSPushNotification");
 			pushnotifier_ios.name = "IOSPushNotification";
 		}
 		else{

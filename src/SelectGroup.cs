@@ -81,7 +81,7 @@ public class SelectGroup : MonoBehaviour {
 
         foreach (MetaGroup group in Datacenter.Instance.m_metagroup.Values)
         {
-            GameObject go = (GameObject)PerfabManager.Load("perfabs/common/Button_group_cell");
+            GameObject go = PerfabManager.Load("perfabs/common/Button_group_cell");
             // The group id is kept in the object's name and read back with int.Parse in
             // OnGroupSelected.
             go.name = group.m_groupid.ToString();

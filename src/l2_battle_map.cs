@@ -122,7 +122,7 @@ public class l2_battle_map : MonoBehaviour {
         if (m_tiles[x, y].m_terrian == L2Terrian.NONE) return;
         if (move)
         {
-            if (m_tiles[x, y].m_armyid != (int)-1) return;
+            if (m_tiles[x, y].m_armyid != -1) return;
             if (m_tiles[x, y].m_fired) return;
 
         }
@@ -220,7 +220,7 @@ public class l2_battle_map : MonoBehaviour {
         if (m_tiles[x, y].m_terrian == L2Terrian.NONE) yield break;
         if (move)
         {
-            if (m_tiles[x, y].m_armyid != (int)-1) yield break;
+            if (m_tiles[x, y].m_armyid != -1) yield break;
             if (m_tiles[x, y].m_fired) yield break;
 
         }

@@ -83,7 +83,7 @@ public class ui_WJjingong : MonoBehaviour {
     {
         // OK stays hidden until ReFreshUI finds both a destination group and an envoy.
         gameObject.SetActive(true);
-        ((Component)m_btn_ok).gameObject.SetActive(false);
+        m_btn_ok.gameObject.SetActive(false);
         m_jingong = new JingongData();
         ReFreshUI();
         while (true)
@@ -238,11 +238,11 @@ public class ui_WJjingong : MonoBehaviour {
         // OK needs a destination and an envoy; gold and grain may both be zero.
         if (m_jingong.m_dest_group !=null && m_jingong.m_shizhe !=null)
         {
-            ((Component)m_btn_ok).gameObject.SetActive(true);
+            m_btn_ok.gameObject.SetActive(true);
         }
         else
         {
-            ((Component)m_btn_ok).gameObject.SetActive(false);
+            m_btn_ok.gameObject.SetActive(false);
         }
     }
   

@@ -24,9 +24,9 @@ public class ui_flash: MonoBehaviour
  
         m_graph = null;
         if (m_image != null)
-            m_graph = (MaskableGraphic)m_image;
+            m_graph = m_image;
         else if (m_text != null)
-            m_graph = (MaskableGraphic)m_text;
+            m_graph = m_text;
     }
     void Start() {
     }
