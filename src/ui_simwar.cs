@@ -118,29 +118,6 @@ public class ui_simwar : MonoBehaviour {
         List<DataArmy> attacker_onfield = new List<DataArmy>();
         List<DataArmy> defender_onfield = new List<DataArmy>();
 
-        // Armies that arrived on or before the starting day are already on the field; later ones
-        // join in the loop below once their day has been reached.
-        foreach (DataArmy darmy in battle.m_groupa)
-        {
-            if (darmy.m_daystowar <= 30 - battle.m_remaintime)
-            {
-                if (!attacker_onfield.Contains(darmy))
-                {
-                    attacker_onfield.Add(darmy);
-                }
-            }
-        }
-        foreach (DataArmy darmy in battle.m_groupb)
-        {
-            if (darmy.m_daystowar <= 30 - battle.m_remaintime)
-            {
-                if (!defender_onfield.Contains(darmy))
-                {
-                    defender_onfield.Add(darmy);
-                }
-            }
-        }
-
         bool finished = false;
         // Each pass is one turn. The clock drops 2 days per turn while more than 15 days remain,
         // then 1 day per turn.
@@ -149,8 +126,8 @@ public class ui_simwar : MonoBehaviour {
             m_title.text = string.Format("{0}之戰(第{1}日)", battle.m_defend_city.m_name, battle.m_remaintime);
             foreach (DataArmy darmy in battle.m_groupa)
             {
-                // A latecomer is added once its arrival day has been reached, even when a 2-day
-                // step skips over that exact day.
+                // An army joins once its arrival day has been reached (those already there on the
+                // first pass), even when a 2-day step skips over that exact day.
                 if (darmy.m_daystowar <= 30 - battle.m_remaintime)
                 {
                     if (!attacker_onfield.Contains(darmy))
