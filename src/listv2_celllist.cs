@@ -87,8 +87,8 @@ public class listv2_celllist
     /// <summary>
     /// Sorts the rows in place by column idx; m_celllist_idx keeps the original order, so GetOrgIdx
     /// and GetNewIdx stay valid after any number of sorts. An idx at or past the heading count is
-    /// ignored. Rows with fewer than idx+1 cells sort before the others. List.Sort is not stable, so rows with
-    /// equal keys may swap on each sort.
+    /// ignored. Rows with fewer than idx+1 cells sort before the others. List.Sort is not stable,
+    /// so rows with equal keys may swap on each sort.
     /// </summary>
     public void SortBy(int idx, SORT_METHO sm)
     {
