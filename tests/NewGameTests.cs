@@ -82,7 +82,7 @@ public class NewGameTests : HostTest
         Assert.Equal("CustomGroupCfg", Game.Scene);
         Play("set m_dp_master 1", "set m_dp_city 3", "click m_btn_heros");
         Play("set m_uilistv2/m_slider_h 10", "click m_uilistv2/m_titles[5]"); // sorted by 技能2, which no row holds
-        Assert.Equal("技能2", Host.Screen().First(l => l.Contains("m_titles[5]/Text: ")).Split(": ")[1]);
+        Assert.Contains(Host.Screen(), l => l.EndsWith("m_titles[5]/Text: 技能2"));
         Assert.DoesNotContain(Player.Errors, e => e.Contains("Exception"));
         Play("click m_ui_cells[0]", "click m_uilistv2/m_ok");
         Assert.Contains("Canvas/CusGroupCfg/m_btn_heros/Text: 1員", Host.Screen());
