@@ -786,11 +786,6 @@ public class l2_battle_logic : MonoBehaviour
 				RestoreGroupMoveFlag(m_army_groupa_allies);
 				RestoreGroupMoveFlag(m_army_groupb_allies);
 				yield return StartCoroutine(OnOneDay());
-				CollectQue();
-				m_curgroup = m_turn_que[0];
-				m_turn_que.RemoveAt(0);
-				// New arrivals are placed before the first group of the new day acts.
-				yield return StartCoroutine(SetArmyPositionInit(m_battle.m_remaintime));
 				yield return new WaitForSeconds(1f);
 			}
 			else
@@ -942,14 +937,15 @@ public class l2_battle_logic : MonoBehaviour
 		int groupbneed = Datacenter.Instance.CalcBinliangNeed(groupb_shibin, 1, false);
 		m_battle.m_groupb_bingliang -= Mathf.Clamp(groupbneed, 0, m_battle.m_groupb_bingliang);
 		UpdateShibingInfo();
+		CollectQue();
+		m_curgroup = m_turn_que[0];
+		m_turn_que.RemoveAt(0);
+		// New arrivals are placed before the first group of the new day acts.
+		yield return StartCoroutine(SetArmyPositionInit(m_battle.m_remaintime));
 		// If fire killed an army, the running turn flow is stopped and replaced by a fresh check,
 		// so the end conditions see the death.
 		if (recheck_turn)
 		{
-			CollectQue();
-			m_curgroup = m_turn_que[0];
-			m_turn_que.RemoveAt(0);
-			yield return StartCoroutine(SetArmyPositionInit(m_battle.m_remaintime));
 			CheckNum = 0;
 			StopAllCoroutines();
 			yield return StartCoroutine(CheckAndUpdateTurn());
