@@ -202,12 +202,10 @@ public class SelectGroup : MonoBehaviour {
 
         DataHero master = Datacenter.Instance.GetDataHero(mgroup.m_masterid);
         m_groupinfo.m_groupname.text = master.m_name_t;
+        m_groupinfo.m_chanmou.text = string.Empty ;
         if(mgroup.m_junshi!= -1)
         m_groupinfo.m_chanmou.text = Datacenter.Instance.GetDataHero(mgroup.m_junshi).m_name_t;
         m_groupinfo.m_mingsheng.text = mgroup.m_shengwang.ToString();
-        // This clears m_chanmou after it was set from m_junshi just above, so it always ends up
-        // empty.
-        m_groupinfo.m_chanmou.text = string.Empty ;
         m_groupinfo.m_jin.text = mgroup.m_jin.ToString();
         m_groupinfo.m_mi.text = mgroup.m_liang.ToString();
         m_groupinfo.m_shibing.text = mgroup.m_shibing.ToString();

@@ -30,6 +30,7 @@ public class NewGameTests : HostTest
         Assert.Equal("selectgroup", Game.Scene);
         Play("click m_grid/2", "click m_grid/5");
         Assert.Contains("Canvas/SelectGroup/m_groupinfo/m_groupname: 曹操", Host.Screen());
+        Assert.Contains("Canvas/SelectGroup/m_groupinfo/m_chanmou: 荀彧", Host.Screen());
         Assert.True(Flashing(9) && Flashing(10) && !Flashing(6));
         // at most 4 groups (3 is refused); clicking a selected group drops it
         Play("click m_grid/8", "click m_grid/1", "click m_grid/3", "click m_grid/1");
