@@ -40,9 +40,10 @@ public class ui_confirm : MonoBehaviour
     {
       OnBtnOkClicked();
     }
-    // The callback is cleared after it is called, so it fires at most once and each Show needs a
-    // new one.
+    // Both callbacks are cleared after a click, so each fires at most once and each Show needs
+    // new ones.
     OnBtnOkClicked = null;
+    OnBtnBackClicked = null;
     Close();
 
   }
@@ -55,6 +56,7 @@ public class ui_confirm : MonoBehaviour
       OnBtnBackClicked();
     }
     OnBtnBackClicked = null;
+    OnBtnOkClicked = null;
     Close();
   }
 }
